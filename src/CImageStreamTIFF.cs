@@ -233,6 +233,7 @@ namespace XIFF
 
         public static string GetNewDbFilename()
         {
+            Directory.CreateDirectory( AppDataPath );
             string s = System.IO.Path.Combine( AppDataPath, "x" + Path.GetRandomFileName() );
 
             return s;

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using Image.Base;
-using Segmentation;
 using ConfigDBMC;
 using System.Xml;
 using System.Xml.Serialization;

@@ -3,7 +3,7 @@ using ConfigDBMC;
 
 namespace XIFF
 {
-    public class CRODFile : CImageStreamTIFF
+    public partial class CRODFile : CImageStreamTIFF
     {
         #region "Grid Information Function"
 		/// <summary>

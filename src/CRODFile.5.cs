@@ -4,7 +4,6 @@ using System.Text;
 using System.Xml;
 
 using ConfigDBMC;
-using SEG=Segmentation;
 
 
 namespace XIFF
@@ -974,8 +973,8 @@ namespace XIFF
 			catch
 			{
 			}
-            ObjectClassifier = new SEG.CClassifierBindableList();
-            BeadClassifier = new SEG.CClassifierBindableList();
+            ObjectClassifier = new CClassifierBindableList();
+            BeadClassifier = new CClassifierBindableList();
 
 			lock(ConfigDBMC.IConfigDB.AssayDB)
 			{

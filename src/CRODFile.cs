@@ -9,7 +9,7 @@ namespace XIFF
 	/// <summary>
 	/// Summary description for CRODFile.
 	/// </summary>
-	public class CRODFile : CImageStreamTIFF
+	public partial class CRODFile : CImageStreamTIFF
 	{
 		public uint Width;
 		public uint Height;
