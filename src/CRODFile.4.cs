@@ -1080,15 +1080,26 @@ namespace XIFF
                 // that channel's copy, so the order of copy, then Set, must be kept for each
                 // channel.
                 double[] gains = new double[gainArrayLen];
-                // Each channel's gains occupy a block of ChannelWidth entries in Gains. This copy
-                // reads the block at offset ChannelWidth, which is the second block, into the DB
-                // field for channel 2. For example, with ChannelWidth 120, channel 2 reads
-                // Gains[120..239] and channel 12 reads Gains[1320..1439]. Gains must hold at least
-                // (n + 1) * ChannelWidth entries for the highest channel n copied, and the gains
-                // buffer must hold at least ChannelWidth entries. Otherwise Array.Copy throws.
-                Array.Copy(this.Gains, this.ChannelWidth, gains, 0, this.ChannelWidth);
+                // Each channel's gains occupy a block of ChannelWidth entries in Gains: channel n
+                // (counting from 1) reads the block at offset (n - 1) * ChannelWidth into its DB
+                // field. For example, with ChannelWidth 120, channel 1 reads Gains[0..119],
+                // channel 2 reads Gains[120..239] and channel 12 reads Gains[1320..1439]. Gains
+                // must hold at least n * ChannelWidth entries for the highest channel n copied,
+                // and the gains buffer must hold at least ChannelWidth entries. Otherwise
+                // Array.Copy throws.
+                Array.Copy(this.Gains, 0, gains, 0, this.ChannelWidth);
                 // The GEN2 gain fields are chosen by IsNewCamera alone. IsGen2System is not
                 // checked here, unlike the dark-current branches.
+                if (this.IsNewCamera == 2)
+                {
+                    // New GEN2 CCD2
+                    ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan1_GEN2.Set(gains);
+                }
+                else
+                {
+                    ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan1.Set(gains);
+                }
+                Array.Copy(this.Gains, this.ChannelWidth, gains, 0, this.ChannelWidth);
                 if (this.IsNewCamera == 2)
                 {
                     // New GEN2 CCD2
