@@ -473,7 +473,7 @@ namespace XIFF
                 if (length == 0)
                     this.CrossTalkMatrixName = "";
                 else if (length <= 4) // string located in 8-byte header
-                    this.CrossTalkMatrixName = ConvertByteArrayToString(matrixNameData, 8);
+                    this.CrossTalkMatrixName = ConvertByteArrayToString(matrixNameData, 8).Substring(0, length);
                 else
                     this.CrossTalkMatrixName = ConvertByteArrayToString(ifd.GetEntryData((ushort)TIFFTags.CrossTalkMatrix));
             }
@@ -496,7 +496,7 @@ namespace XIFF
                 if (length == 0)
                     this.CrossTalkMatrixName = "";
                 else if (length <= 4) // string located in 8-byte header
-                    this.CrossTalkMatrixName = ConvertByteArrayToString(matrixNameData, 8);
+                    this.CrossTalkMatrixName = ConvertByteArrayToString(matrixNameData, 8).Substring(0, length);
                 else
                     this.CrossTalkMatrixName = ConvertByteArrayToString(ifd.GetEntryData((ushort)TIFFTags.CrossTalkMatrix));
             }
