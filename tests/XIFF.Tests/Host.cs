@@ -131,3 +131,21 @@ namespace XIFF.Tests
         }
     }
 }
+
+namespace XIFF.Tests
+{
+    static class Lists
+    {
+        public static T[] Head<T>(this T[] array, int count)
+        {
+            T[] head = new T[count];
+            System.Array.Copy(array, head, count);
+            return head;
+        }
+
+        public static System.Collections.Generic.IEnumerable<CClassifierItem> Cast(this CClassifierBindableList list)
+        {
+            return System.Linq.Enumerable.Cast<CClassifierItem>(list);
+        }
+    }
+}
