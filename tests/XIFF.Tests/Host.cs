@@ -35,19 +35,23 @@ namespace XIFF.Tests
             return new CRODFile(NewFile(".rif"), FileMode.Create, false);
         }
 
+        /// <summary>
+        /// Starts the store afresh, then sets what the host sets before it writes files.
+        /// </summary>
         public static void Configure()
         {
+            string fresh = NewFile(".xml");
+            new AssayDBMC.AssayDB().Write(fresh);
+            IConfigDB.AssayDB.Read(fresh);
+            new InspireDBMC.InspireDB().Write(fresh);
+            IConfigDB.InspireDB.Read(fresh);
             CImageStreamTIFF.IDEASVersion = "6.2.64.0";
             IConfigDB.InspireDB.Instrument.InstrumentVersion.Set(3);
-            IConfigDB.InspireDB.Instrument.DBVersion.Set("3.0");
             IConfigDB.InspireDB.Imaging.CameraVersion.Set(2);
-            IConfigDB.InspireDB.Imaging.SecondCameraPresent.Set(false);
             IConfigDB.InspireDB.Imaging.ChannelCount.Set(Channels);
             IConfigDB.InspireDB.Imaging.Width.Set(new int[] { ChannelWidth, ChannelWidth });
-            IConfigDB.InspireDB.ASSIST.EDFCalib_KernelWidth.Set(0);
             IConfigDB.AssayDB.Imaging.Magnification.Set(40);
             IConfigDB.AssayDB.Imaging.ChannelInUseIndicators.Set(new bool[] { true, true, true, true, true, true, false, false, false, false, false, false });
-            IConfigDB.AssayDB.Imaging.BeadClassifierAuto.Set(false);
         }
 
         /// <summary>
