@@ -23,7 +23,7 @@ int byte_rle_compress(unsigned char *output, const unsigned char *input, int nby
         output[out++] = input[in];
         in += run;
     }
-    return out < nbytes ? out : 0;
+    return out;
 }
 
 int byte_rle_decompress(unsigned char *output, int nbytes, const unsigned char *input, int nbytez)

@@ -19,8 +19,19 @@ namespace XIFF.Tests
         public const uint Rows = 20;
         public const uint Width = Channels * ChannelWidth;
 
-        static readonly string Folder = Directory.CreateDirectory(
-            Path.Combine(Path.GetTempPath(), "xiff-tests-" + Guid.NewGuid().ToString("N"))).FullName;
+        static readonly string Folder = Path.Combine(Path.GetTempPath(), "xiff-tests");
+
+        /// <summary>
+        /// The files of the run before are removed when a run starts.
+        /// </summary>
+        static Host()
+        {
+            if (Directory.Exists(Folder))
+            {
+                Directory.Delete(Folder, true);
+            }
+            Directory.CreateDirectory(Folder);
+        }
 
         public static string NewFile(string name)
         {
