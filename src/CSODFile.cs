@@ -463,35 +463,21 @@ namespace XIFF
             // are allocated.
             base.ReadHeader(ifd);
             InitializeArrays(ChannelCount);
-            byte[] matrixNameData = ifd.GetDirEntry((ushort)TIFFTags.CrossTalkMatrix);
-            if (matrixNameData != null)
-            {
-                // The entry's count at offset 4 decides where the name is: a count of 0 gives an
-                // empty name, a count of up to 4 bytes fits inside the directory entry at offset
-                // 8, and a longer name is read from the separate entry data.
-                int length = BitConverter.ToInt32(matrixNameData, 4);
-                if (length == 0)
-                    this.CrossTalkMatrixName = "";
-                else if (length <= 4) // string located in 8-byte header
-                    this.CrossTalkMatrixName = ConvertByteArrayToString(matrixNameData, 8).Substring(0, length);
-                else
-                    this.CrossTalkMatrixName = ConvertByteArrayToString(ifd.GetEntryData((ushort)TIFFTags.CrossTalkMatrix));
-            }
-
-            byte[] matrixValue = ifd.GetEntryData((ushort)TIFFTags.CrossTalkValue);
-            if (matrixValue != null)
-                retDoubleData(matrixValue, ref this.CrossTalkMatrix);
+            GetCrossTalkMatrix(ifd);
         }
 
         /// <summary>
-        /// Reads only the crosstalk matrix name and values, the same way ReadHeader does, without
-        /// the rest of the header or allocating the per-channel arrays.
+        /// Reads only the crosstalk matrix name and values, which ReadHeader also reads through
+        /// this method, without the rest of the header or allocating the per-channel arrays.
         /// </summary>
         public void GetCrossTalkMatrix(ImageFileDirectory ifd)
         {
             byte[] matrixNameData = ifd.GetDirEntry((ushort)TIFFTags.CrossTalkMatrix);
             if (matrixNameData != null)
             {
+                // The entry's count at offset 4 decides where the name is: a count of 0 gives an
+                // empty name, a count of up to 4 bytes fits inside the directory entry at offset
+                // 8, and a longer name is read from the separate entry data.
                 int length = BitConverter.ToInt32(matrixNameData, 4);
                 if (length == 0)
                     this.CrossTalkMatrixName = "";
