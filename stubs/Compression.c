@@ -7,6 +7,7 @@
  *   0x00..0x7F  the pixel is the previous one plus (code - 64);
  *   0x80..0xBF  the previous pixel repeats (code - 0x80 + 2) times;
  *   0xC0 lo hi  the pixel itself.
+ * A code of 4 bytes or fewer is refused (0 or -1, "not compressed"): the callers would keep it inside the directory entry, where no strip reader looks.
  */
 
 int byte_rle_compress(unsigned char *output, const unsigned char *input, int nbytes)
@@ -23,7 +24,7 @@ int byte_rle_compress(unsigned char *output, const unsigned char *input, int nby
         output[out++] = input[in];
         in += run;
     }
-    return out;
+    return out > 4 ? out : 0;
 }
 
 int byte_rle_decompress(unsigned char *output, int nbytes, const unsigned char *input, int nbytez)
@@ -78,7 +79,7 @@ int byte16_xgs_compress(unsigned char *output, const unsigned char *input, int n
         previous = pixel;
         i++;
     }
-    return out;
+    return out > 4 ? out : -1;
 }
 
 int byte16_xgs_decompress(unsigned char *output, int nrows, int ncols, const unsigned char *input, int nbytez)

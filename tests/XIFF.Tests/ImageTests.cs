@@ -20,10 +20,13 @@ namespace XIFF.Tests
             // Long runs compress; a mask that changes at every byte does not and is stored raw.
             byte[] runs = Host.Mask(W, H, i => (byte)(i < 100 ? 0 : i < 200 ? 1 : 2));
             byte[] noisy = Host.Mask(W, H, i => (byte)(i % 3));
+            // A blank mask codes to a couple of bytes, too few to be kept outside the directory entry.
+            byte[] blank = new byte[12 * 12];
             string path = Host.NewFile(".msk");
             CImageStreamTIFF writer = new CImageStreamTIFF(path, FileMode.Create, false);
             long runsAt = writer.AddIFD(CImageStreamTIFF.CreateMaskIFD(runs, (uint)runs.Length, W, H, CImageStreamTIFF.TIFF_COMPRESSION_NONE));
             long noisyAt = writer.AddIFD(CImageStreamTIFF.CreateMaskIFD(noisy, (uint)noisy.Length, W, H, CImageStreamTIFF.TIFF_COMPRESSION_NONE));
+            long blankAt = writer.AddIFD(CImageStreamTIFF.CreateMaskIFD(blank, (uint)blank.Length, 12, 12, CImageStreamTIFF.TIFF_COMPRESSION_NONE));
             writer.finalize();
 
             CRODFile rod = new CRODFile(path, FileMode.Open, false);
@@ -36,6 +39,7 @@ namespace XIFF.Tests
 
             Assert.Equal(runs, rod.GetImageBytes(runsAt, false));
             Assert.Equal(Host.Mask(W, H, i => (byte)(i % 3 == 2 ? 0 : i % 3)), rod.GetImageBytes(noisyAt, true));
+            Assert.Equal(blank, rod.GetImageBytes(blankAt, false));
             rod.finalize();
         }
 
@@ -44,21 +48,24 @@ namespace XIFF.Tests
         {
             byte[] smooth = Host.Image(W, H, (x, y) => 400 + x + 4 * y);
             byte[] noisy = Host.Image(W, H, (x, y) => (x * 7919 + y * 104729) % 4096 * 16);
+            byte[] flat = Host.Image(12, 12, (x, y) => 50);
             string path = Host.NewFile(".img");
             CImageStreamTIFF writer = new CImageStreamTIFF(path, FileMode.Create, false);
             long smoothAt = writer.AddIFD(CImageStreamTIFF.CreateCifImageIFD(smooth, W, H, 1, 40, 0, 0, 1, new double[3], new double[3], new double[3], new double[3], 5, 5));
             long noisyAt = writer.AddIFD(CImageStreamTIFF.CreateCifImageIFD(noisy, W, H, 2, 40, 0, 0, 2, new double[3], new double[3], new double[3], new double[3], 5, 5));
             long rawAt = writer.AddIFD(new CImageStreamTIFF.Grayscale16IFD(smooth, W, H, 3, 40, 0, 0, 3, CImageStreamTIFF.UNCOMPRESSED));
+            long flatAt = writer.AddIFD(new CImageStreamTIFF.Grayscale16IFD(flat, 12, 12, 4, 40, 0, 0, 4));
             writer.finalize();
 
             CImageStreamTIFF tiff = new CImageStreamTIFF(path, FileMode.Open, false);
-            Assert.Equal(3, tiff.GetIFDList().Count);
+            Assert.Equal(4, tiff.GetIFDList().Count);
             Assert.Equal(CImageStreamTIFF.COMPRESSION_TYPE_XGS, Compression(tiff, smoothAt));
             Assert.Equal(CImageStreamTIFF.TIFF_COMPRESSION_NONE, Compression(tiff, noisyAt));
             Assert.Equal(CImageStreamTIFF.TIFF_COMPRESSION_NONE, Compression(tiff, rawAt));
             Assert.Equal(smooth, tiff.GetImageBytes(smoothAt, false));
             Assert.Equal(noisy, tiff.GetImageBytes(noisyAt, false));
             Assert.Equal(smooth, tiff.GetImageBytes(rawAt, false));
+            Assert.Equal(flat, tiff.GetImageBytes(flatAt, false));
 
             // 16-bit pixels are shown as 10-bit data: grey level = value * 64 / 256.
             using (Bitmap bitmap = tiff.GetImage((uint)smoothAt))
