@@ -1445,7 +1445,7 @@ namespace XIFF
                         {
                             IFDOffset = 0;
                         }
-                        else if (IFDOffset > 0 && IFDOffset < prevIFDOffset)
+                        else if (IFDOffset > 0 && IFDOffset < prevIFDOffset && IFDOffset + 4294967296L < myFileStream.Length)
                         {
                             ++addAmount;
                             IFDOffset += 4294967296L;

@@ -224,7 +224,7 @@ namespace XIFF.Tests
         }
 
         [Fact]
-        public void UpdateCorrectionInformationMakesTheNewHeaderTheOneRead()
+        public void UpdateCorrectionInformationMakesTheNewHeaderTheOneReadAndKeepsTheObjects()
         {
             Host.Configure();
             string path = Host.WriteRawFile(1);
@@ -239,6 +239,11 @@ namespace XIFF.Tests
             Assert.Equal(77, back.MaskThreshold);
             Assert.Equal("tester", back.UserID);
             Assert.Equal(1u, back.ObjectCount);
+            CImageStreamTIFF.ImageFileDirectory ifd = null;
+            back.MoveFirst();
+            Assert.True(back.MoveToNextImageIFD(ref ifd));
+            back.ReadImageIFD(ifd, CImageStreamTIFF.DECOMPRESS);
+            Assert.Equal(Host.ObjectImage(0), back.ImageDataBytes);
             back.finalize();
         }
     }
