@@ -1981,7 +1981,7 @@ namespace XIFF
             }
             int rangeDifference = 1 << (16 - bitRange);
 
-            Bitmap image = new Bitmap(imgWidth, imgHeight);
+            Bitmap image = new Bitmap(imgWidth, imgHeight, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
             System.Drawing.Imaging.BitmapData imdata = image.LockBits(new Rectangle(0, 0, imgWidth, imgHeight), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
             int* ptr = (int*)(void*)imdata.Scan0;
 

@@ -75,6 +75,7 @@ namespace XIFF.Tests
                 Assert.Equal((400 + 3 + 8) / 4, pixel.R);
                 Assert.Equal(pixel.R, pixel.G);
                 Assert.Equal(pixel.R, pixel.B);
+                Assert.Equal(255, pixel.A);
             }
 
             byte[] channel;
