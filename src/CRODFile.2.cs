@@ -31,10 +31,15 @@ namespace XIFF
 			// GetInfoFromInspireDB matches exact strings.
 			if (XmlConvert.ToDouble(ConfigDBMC.IConfigDB.InspireDB.Instrument.DBVersion.Get()) < 2.0)        
 			{
-				ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex405nmSourcePowerOn.Set(Ex375OnOff);
-				ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex405nmSourceIntensityWatts.Set(Ex375Intensity);
 				ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex405nmSourcePowerOn.Set(Ex405OnOff);
 				ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex405nmSourceIntensityWatts.Set(Ex405Intensity);
+				// 375 shares the 405 fields, and 642 and 730 share the 658 fields. Each is written
+				// only when on, so a laser that is off does not overwrite the one that is on.
+				if (Ex375OnOff)
+				{
+					ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex405nmSourcePowerOn.Set(Ex375OnOff);
+					ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex405nmSourceIntensityWatts.Set(Ex375Intensity);
+				}
 				ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex488nmSourcePowerOn.Set(Ex488OnOff);
 				ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex488nmSourceIntensityWatts.Set(Ex488Intensity);
 				ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex561nmSourcePowerOn.Set(Ex561OnOff);
@@ -43,10 +48,16 @@ namespace XIFF
 				ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex594nmSourceIntensityWatts.Set(Ex594Intensity);
 				ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex658nmSourcePowerOn.Set(Ex658OnOff);
 				ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex658nmSourceIntensityWatts.Set(Ex658Intensity);
-				ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex658nmSourcePowerOn.Set(Ex642OnOff);
-				ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex658nmSourceIntensityWatts.Set(Ex642Intensity);
-				ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex658nmSourcePowerOn.Set(Ex730OnOff);
-				ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex658nmSourceIntensityWatts.Set(Ex730Intensity);
+				if (Ex642OnOff)
+				{
+					ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex658nmSourcePowerOn.Set(Ex642OnOff);
+					ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex658nmSourceIntensityWatts.Set(Ex642Intensity);
+				}
+				if (Ex730OnOff)
+				{
+					ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex658nmSourcePowerOn.Set(Ex730OnOff);
+					ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex658nmSourceIntensityWatts.Set(Ex730Intensity);
+				}
 				ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex785nmSourcePowerOn.Set(Ex785OnOff);
 				ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex785nmSourceIntensityWatts.Set(Ex785Intensity);
 				ConfigDBMC.IConfigDB.AssayDB.Illumination.Ex830nmSourcePowerOn.Set(Ex830OnOff);

@@ -97,6 +97,26 @@ namespace XIFF.Tests
             Assert.Equal("populations", to.InspireCollectedPopulations);
         }
 
+        /// <summary>
+        /// Below store version 2.0, 375 nm shares the 405 nm fields and 642 and 730 nm share the
+        /// 658 nm fields: a laser that is off does not overwrite the one that is on.
+        /// </summary>
+        [Fact]
+        public void AssayWriteBelowVersionTwoKeepsTheLaserThatIsOnInASharedField()
+        {
+            Host.Configure();
+            IConfigDB.InspireDB.Instrument.DBVersion.Set("1.5");
+            CRODFile rod = Host.Scratch();
+            rod.Ex375OnOff = rod.Ex658OnOff = true;
+            rod.Ex375Intensity = 0.02;
+            rod.Ex658Intensity = 0.05;
+            rod.SetInfoToAssayDB();
+            Assert.True(IConfigDB.AssayDB.Illumination.Ex405nmSourcePowerOn.Get());
+            Assert.Equal(0.02, IConfigDB.AssayDB.Illumination.Ex405nmSourceIntensityWatts.Get());
+            Assert.True(IConfigDB.AssayDB.Illumination.Ex658nmSourcePowerOn.Get());
+            Assert.Equal(0.05, IConfigDB.AssayDB.Illumination.Ex658nmSourceIntensityWatts.Get());
+        }
+
         [Fact]
         public void AssayReadCutsToSixChannelsCopiesMatrixBlockAndPicksReferenceChannel()
         {
