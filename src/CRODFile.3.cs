@@ -139,6 +139,10 @@ namespace XIFF
                         break;
                 }
             }
+            else
+            {
+                KernelWidth = System.Convert.ToInt16(ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib_KernelWidth.Get());
+            }
 
 
             if (KernelWidth > 0)
@@ -470,11 +474,11 @@ namespace XIFF
                        Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan11.Get(), 0, BFGainValues, 10 * (int)ChannelWidth, (int)ChannelWidth);
                        Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan12.Get(), 0, BFGainValues, 11 * (int)ChannelWidth, (int)ChannelWidth);
                     }
-                    // This loop uses a fixed 88-value block and stride. It lines up with the
-                    // packing above only when ChannelWidth is 88.
+                    // Each channel block is copied to the same position in Gains, as for the new
+                    // camera.
                     for (i = 0; i < ArrayLength; i++)
                     {
-                        Array.Copy(BFGainValues, 88 * i, Gains, 88 * i, 88);
+                        Array.Copy(BFGainValues, ChannelWidth * i, Gains, ChannelWidth * i, ChannelWidth);
                     }
                 }
             }

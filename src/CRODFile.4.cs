@@ -12,7 +12,7 @@ namespace XIFF
         public void SetInfoToAssistDB()
         {
             // Write left over info from CALR block different from VAR block
-            if (this.ChannelWidth == 0)
+            if (this.ChannelWidth == 0 && this.Gains != null)
             {
                 // The channel width and the array length were both read from
                 // type 272 VAR layer, the channel width will only be read
@@ -22,7 +22,7 @@ namespace XIFF
             }
 
             // ChannelWidth is derived from Gains.Length / ArrayLength only when the file gave no
-            // width. For example, 1536 gains over 12 channels gives 128. Integer division drops
+            // width but gave gains; with neither it stays zero. For example, 1536 gains over 12 channels gives 128. Integer division drops
             // any remainder. The result is still zero when Gains has fewer entries than
             // ArrayLength. Division by a zero ArrayLength throws, and a quotient above 65535 makes
             // Convert.ToUInt16 throw an overflow exception.
