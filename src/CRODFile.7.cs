@@ -295,100 +295,99 @@ public partial class CRODFile : CImageStreamTIFF
             if (ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxMaxGradientIntensityEnabled.GetAt(j))
             {
                 tmpItemList[0].ChEnabledFlags[j] = "true";
-                // ToString uses the current culture, while SetClassifierItemsToDB parses with
-                // XmlConvert, which is invariant. Under a locale that uses a decimal comma, a
-                // value such as 1.5 written as "1,5" will not parse when it is saved back.
-                tmpItemList[0].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxMaxGradientIntensity.GetAt(j).ToString();
+                // Values are written in the invariant culture, which SetClassifierItemsToDB
+                // parses with XmlConvert, so 1.5 stays "1.5" under a locale with a decimal comma.
+                tmpItemList[0].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxMaxGradientIntensity.GetAt(j).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 tmpItemAddedFlagList[0] = true;
             }
             if (ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinMaxGradientIntensityEnabled.GetAt(j))
             {
                 tmpItemList[1].ChEnabledFlags[j] = "true";
-                tmpItemList[1].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinMaxGradientIntensity.GetAt(j).ToString();
+                tmpItemList[1].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinMaxGradientIntensity.GetAt(j).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 tmpItemAddedFlagList[1] = true;
             }
             if (ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxTotalSaturatedEnabled.GetAt(j))
             {
                 tmpItemList[2].ChEnabledFlags[j] = "true";
-                tmpItemList[2].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxTotalSaturated.GetAt(j).ToString();
+                tmpItemList[2].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxTotalSaturated.GetAt(j).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 tmpItemAddedFlagList[2] = true;
             }
             if (ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinTotalSaturatedEnabled.GetAt(j))
             {
                 tmpItemList[3].ChEnabledFlags[j] = "true";
-                tmpItemList[3].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinTotalSaturated.GetAt(j).ToString();
+                tmpItemList[3].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinTotalSaturated.GetAt(j).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 tmpItemAddedFlagList[3] = true;
             }
             if (ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxPercentSaturatedEnabled.GetAt(j))
             {
                 tmpItemList[4].ChEnabledFlags[j] = "true";
-                tmpItemList[4].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxPercentSaturated.GetAt(j).ToString();
+                tmpItemList[4].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxPercentSaturated.GetAt(j).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 tmpItemAddedFlagList[4] = true;
             }
             if (ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinPercentSaturatedEnabled.GetAt(j))
             {
                 tmpItemList[5].ChEnabledFlags[j] = "true";
-                tmpItemList[5].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinPercentSaturated.GetAt(j).ToString();
+                tmpItemList[5].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinPercentSaturated.GetAt(j).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 tmpItemAddedFlagList[5] = true;
             }
             if (ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxTotalIntensityEnabled.GetAt(j))
             {
                 tmpItemList[6].ChEnabledFlags[j] = "true";
-                tmpItemList[6].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxTotalIntensity.GetAt(j).ToString();
+                tmpItemList[6].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxTotalIntensity.GetAt(j).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 tmpItemAddedFlagList[6] = true;
             }
             if (ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinTotalIntensityEnabled.GetAt(j))
             {
                 tmpItemList[7].ChEnabledFlags[j] = "true";
-                tmpItemList[7].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinTotalIntensity.GetAt(j).ToString();
+                tmpItemList[7].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinTotalIntensity.GetAt(j).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 tmpItemAddedFlagList[7] = true;
             }
             if (ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxPeakIntensityEnabled.GetAt(j))
             {
                 tmpItemList[8].ChEnabledFlags[j] = "true";
-                tmpItemList[8].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxPeakIntensity.GetAt(j).ToString();
+                tmpItemList[8].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxPeakIntensity.GetAt(j).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 tmpItemAddedFlagList[8] = true;
             }
             if (ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinPeakIntensityEnabled.GetAt(j))
             {
                 tmpItemList[9].ChEnabledFlags[j] = "true";
-                tmpItemList[9].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinPeakIntensity.GetAt(j).ToString();
+                tmpItemList[9].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinPeakIntensity.GetAt(j).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 tmpItemAddedFlagList[9] = true;
             }
             if (ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxAverageIntensityEnabled.GetAt(j))
             {
                 tmpItemList[10].ChEnabledFlags[j] = "true";
-                tmpItemList[10].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxAverageIntensity.GetAt(j).ToString();
+                tmpItemList[10].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxAverageIntensity.GetAt(j).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 tmpItemAddedFlagList[10] = true;
             }
             if (ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinAverageIntensityEnabled.GetAt(j))
             {
                 tmpItemList[11].ChEnabledFlags[j] = "true";
-                tmpItemList[11].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinAverageIntensity.GetAt(j).ToString();
+                tmpItemList[11].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinAverageIntensity.GetAt(j).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 tmpItemAddedFlagList[11] = true;
             }
             if (ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxMinimumIntensityEnabled.GetAt(j))
             {
                 tmpItemList[12].ChEnabledFlags[j] = "true";
-                tmpItemList[12].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxMinimumIntensity.GetAt(j).ToString();
+                tmpItemList[12].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxMinimumIntensity.GetAt(j).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 tmpItemAddedFlagList[12] = true;
             }
             if (ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinMinimumIntensityEnabled.GetAt(j))
             {
                 tmpItemList[13].ChEnabledFlags[j] = "true";
-                tmpItemList[13].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinMinimumIntensity.GetAt(j).ToString();
+                tmpItemList[13].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinMinimumIntensity.GetAt(j).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 tmpItemAddedFlagList[13] = true;
             }
             if (ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxSizeEnabled.GetAt(j))
             {
                 tmpItemList[14].ChEnabledFlags[j] = "true";
-                tmpItemList[14].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxSize.GetAt(j).ToString();
+                tmpItemList[14].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMaxSize.GetAt(j).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 tmpItemAddedFlagList[14] = true;
             }
             if (ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinSizeEnabled.GetAt(j))
             {
                 tmpItemList[15].ChEnabledFlags[j] = "true";
-                tmpItemList[15].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinSize.GetAt(j).ToString();
+                tmpItemList[15].ChValues[j] = ConfigDBMC.IConfigDB.AssayDB.Imaging.ObjectClassifierMinSize.GetAt(j).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 tmpItemAddedFlagList[15] = true;
             }
         }
@@ -433,97 +432,97 @@ public partial class CRODFile : CImageStreamTIFF
 			{
 				if (ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxMaxGradientIntensityEnabled.GetAt(i))
 				{
-					tmpBeadList[0].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxMaxGradientIntensity.GetAt(i).ToString();
+					tmpBeadList[0].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxMaxGradientIntensity.GetAt(i).ToString(System.Globalization.CultureInfo.InvariantCulture);
 					tmpBeadList[0].ChEnabledFlags[i] = "true";
 					tmpItemAddedFlagList[0] = true;
 				}
 				if (ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinMaxGradientIntensityEnabled.GetAt(i))
 				{
-					tmpBeadList[1].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinMaxGradientIntensity.GetAt(i).ToString();
+					tmpBeadList[1].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinMaxGradientIntensity.GetAt(i).ToString(System.Globalization.CultureInfo.InvariantCulture);
 					tmpBeadList[1].ChEnabledFlags[i] = "true";
 					tmpItemAddedFlagList[1] = true;
 				}
 				if (ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxTotalSaturatedEnabled.GetAt(i))
 				{
-					tmpBeadList[2].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxTotalSaturated.GetAt(i).ToString();
+					tmpBeadList[2].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxTotalSaturated.GetAt(i).ToString(System.Globalization.CultureInfo.InvariantCulture);
 					tmpBeadList[2].ChEnabledFlags[i] = "true";
 					tmpItemAddedFlagList[2] = true;
 				}
 				if (ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinTotalSaturatedEnabled.GetAt(i))
 				{
-					tmpBeadList[3].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinTotalSaturated.GetAt(i).ToString();
+					tmpBeadList[3].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinTotalSaturated.GetAt(i).ToString(System.Globalization.CultureInfo.InvariantCulture);
 					tmpBeadList[3].ChEnabledFlags[i] = "true";
 					tmpItemAddedFlagList[3] = true;
 				}
 				if (ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxPercentSaturatedEnabled.GetAt(i))
 				{
-					tmpBeadList[4].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxPercentSaturated.GetAt(i).ToString();
+					tmpBeadList[4].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxPercentSaturated.GetAt(i).ToString(System.Globalization.CultureInfo.InvariantCulture);
 					tmpBeadList[4].ChEnabledFlags[i] = "true";
 					tmpItemAddedFlagList[4] = true;
 				}
 				if (ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinPercentSaturatedEnabled.GetAt(i))
 				{
-					tmpBeadList[5].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinPercentSaturated.GetAt(i).ToString();
+					tmpBeadList[5].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinPercentSaturated.GetAt(i).ToString(System.Globalization.CultureInfo.InvariantCulture);
 					tmpBeadList[5].ChEnabledFlags[i] = "true";
 					tmpItemAddedFlagList[5] = true;
 				}
 				if (ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxTotalIntensityEnabled.GetAt(i))
 				{
-					tmpBeadList[6].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxTotalIntensity.GetAt(i).ToString();
+					tmpBeadList[6].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxTotalIntensity.GetAt(i).ToString(System.Globalization.CultureInfo.InvariantCulture);
 					tmpBeadList[6].ChEnabledFlags[i] = "true";
 					tmpItemAddedFlagList[6] = true;
 				}
 				if (ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinTotalIntensityEnabled.GetAt(i))
 				{
-					tmpBeadList[7].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinTotalIntensity.GetAt(i).ToString();
+					tmpBeadList[7].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinTotalIntensity.GetAt(i).ToString(System.Globalization.CultureInfo.InvariantCulture);
 					tmpBeadList[7].ChEnabledFlags[i] = "true";
 					tmpItemAddedFlagList[7] = true;
 				}
 				if (ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxPeakIntensityEnabled.GetAt(i))
 				{
-					tmpBeadList[8].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxPeakIntensity.GetAt(i).ToString();
+					tmpBeadList[8].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxPeakIntensity.GetAt(i).ToString(System.Globalization.CultureInfo.InvariantCulture);
 					tmpBeadList[8].ChEnabledFlags[i] = "true";
 					tmpItemAddedFlagList[8] = true;
 				}
 				if (ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinPeakIntensityEnabled.GetAt(i))
 				{
-					tmpBeadList[9].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinPeakIntensity.GetAt(i).ToString();
+					tmpBeadList[9].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinPeakIntensity.GetAt(i).ToString(System.Globalization.CultureInfo.InvariantCulture);
 					tmpBeadList[9].ChEnabledFlags[i] = "true";
 					tmpItemAddedFlagList[9] = true;
 				}
 				if (ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxAverageIntensityEnabled.GetAt(i))
 				{
-					tmpBeadList[10].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxAverageIntensity.GetAt(i).ToString();
+					tmpBeadList[10].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxAverageIntensity.GetAt(i).ToString(System.Globalization.CultureInfo.InvariantCulture);
 					tmpBeadList[10].ChEnabledFlags[i] = "true";
 					tmpItemAddedFlagList[10] = true;
 				}
 				if (ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinAverageIntensityEnabled.GetAt(i))
 				{
-					tmpBeadList[11].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinAverageIntensity.GetAt(i).ToString();
+					tmpBeadList[11].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinAverageIntensity.GetAt(i).ToString(System.Globalization.CultureInfo.InvariantCulture);
 					tmpBeadList[11].ChEnabledFlags[i] = "true";
 					tmpItemAddedFlagList[11] = true;
 				}
 				if (ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxMinimumIntensityEnabled.GetAt(i))
 				{
-					tmpBeadList[12].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxMinimumIntensity.GetAt(i).ToString();
+					tmpBeadList[12].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxMinimumIntensity.GetAt(i).ToString(System.Globalization.CultureInfo.InvariantCulture);
 					tmpBeadList[12].ChEnabledFlags[i] = "true";
 					tmpItemAddedFlagList[12] = true;
 				}
 				if (ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinMinimumIntensityEnabled.GetAt(i))
 				{
-					tmpBeadList[13].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinMinimumIntensity.GetAt(i).ToString();
+					tmpBeadList[13].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinMinimumIntensity.GetAt(i).ToString(System.Globalization.CultureInfo.InvariantCulture);
 					tmpBeadList[13].ChEnabledFlags[i] = "true";
 					tmpItemAddedFlagList[13] = true;
 				}
 				if (ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxSizeEnabled.GetAt(i))
 				{
-					tmpBeadList[14].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxSize.GetAt(i).ToString();
+					tmpBeadList[14].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMaxSize.GetAt(i).ToString(System.Globalization.CultureInfo.InvariantCulture);
 					tmpBeadList[14].ChEnabledFlags[i] = "true";
 					tmpItemAddedFlagList[14] = true;
 				}
 				if (ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinSizeEnabled.GetAt(i))
 				{
-					tmpBeadList[15].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinSize.GetAt(i).ToString();
+					tmpBeadList[15].ChValues[i] = ConfigDBMC.IConfigDB.AssayDB.Imaging.BeadClassifierMinSize.GetAt(i).ToString(System.Globalization.CultureInfo.InvariantCulture);
 					tmpBeadList[15].ChEnabledFlags[i] = "true";
 					tmpItemAddedFlagList[15] = true;
 				}

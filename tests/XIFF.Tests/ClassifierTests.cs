@@ -69,6 +69,23 @@ namespace XIFF.Tests
             Assert.Equal("5000", bead.Channel_2);
             back.finalize();
 
+            // Fractional limits come back from the header and go to the store again under a
+            // locale with a decimal comma.
+            IConfigDB.AssayDB.Imaging.ObjectClassifierMinSize.Set(new double[] { 10.5, 0, 30, 0, 0, 0, 0, 0, 0, 0, 0, 0 });
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                CRODFile comma = Host.ReadRawFile(Host.WriteRawFile(1));
+                comma.SetClassifierItemsToDB();
+                Assert.Equal(10.5, IConfigDB.AssayDB.Imaging.ObjectClassifierMinSize.GetAt(0));
+                comma.finalize();
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+
             // With automatic bead detection no bead rules are loaded.
             IConfigDB.AssayDB.Imaging.BeadClassifierAuto.Set(true);
             CRODFile auto = Host.ReadRawFile(Host.WriteRawFile(1));
