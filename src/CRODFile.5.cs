@@ -167,7 +167,7 @@ namespace XIFF
 				int secondByte = Convert.ToInt16(temp[1]);
 				Convert.ToInt16(temp[2]);
 				
-				if(  (firstByte == 0) || (firstByte >= 3) || ((firstByte == 3) && (secondByte >= 1)) )
+				if(  (firstByte == 0) || (firstByte > 3) || ((firstByte == 3) && (secondByte >= 1)) )
 				{
 					myIsNewVersion = true;
 				}

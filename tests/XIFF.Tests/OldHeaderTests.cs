@@ -21,11 +21,11 @@ namespace XIFF.Tests
         static readonly double[] XOffsets = { 0.5, -0.5, 1, 0, 0, 2 };
         static readonly double[] YOffsets = { 0, 0.25, 0, 0, -1, 0 };
 
-        static string WriteOldHeader(string editAllow)
+        static string WriteOldHeader(string editAllow, string version = "2.1.0.0")
         {
             CImageStreamTIFF.ImageFileDirectory ifd = new CImageStreamTIFF.ImageFileDirectory();
             ifd.AddUnsignedShortEntry((ushort)DirectoryTags.IDEAS_IFDTYPE, CImageStreamTIFF.TIFF_SHORT, (ushort)IFDType.RIF);
-            ifd.AddStringEntry((ushort)DirectoryTags.IDEAS_VERSION, CImageStreamTIFF.TIFF_ASCII, "2.1.0.0");
+            ifd.AddStringEntry((ushort)DirectoryTags.IDEAS_VERSION, CImageStreamTIFF.TIFF_ASCII, version);
             ifd.AddStringEntry((ushort)DirectoryTags.IDEAS_USERID, CImageStreamTIFF.TIFF_ASCII, "old user");
             ifd.AddUnsignedLongEntry((ushort)DirectoryTags.IDEAS_OBJECT_COUNT, CImageStreamTIFF.TIFF_LONG, 5);
             ifd.AddUnsignedShortEntry((ushort)DirectoryTags.IDEAS_CHANNELS, CImageStreamTIFF.TIFF_SHORT, 6);
@@ -33,6 +33,7 @@ namespace XIFF.Tests
             ifd.AddDoubleArrayEntry((ushort)DirectoryTags.INSPIRE_SPTAIL_CORRECT_RING_PARAM_X, CImageStreamTIFF.TIFF_DOUBLE, XOffsets);
             ifd.AddDoubleArrayEntry((ushort)DirectoryTags.INSPIRE_SPTAIL_CORRECT_RING_PARAM_Y, CImageStreamTIFF.TIFF_DOUBLE, YOffsets);
             ifd.AddStringEntry((ushort)DirectoryTags.INSPIRE_COLLECTIONINFO, CImageStreamTIFF.TIFF_ASCII, Collection);
+            ifd.AddStringEntry((ushort)DirectoryTags.INSPIRE_DBINFO, CImageStreamTIFF.TIFF_ASCII, "<Instrument>old</Instrument>");
             if (editAllow != null)
             {
                 ifd.AddStringEntry((ushort)DirectoryTags.INSPIRE_EDIT_ALLOW, CImageStreamTIFF.TIFF_ASCII, editAllow);
@@ -42,11 +43,16 @@ namespace XIFF.Tests
             return path;
         }
 
-        [Fact]
-        public void OldHeaderFillsFieldsClassifiersAndStore()
+        /// <summary>
+        /// Versions before 3.1 are old headers, whatever else the file holds.
+        /// </summary>
+        [Theory]
+        [InlineData("2.1.0.0")]
+        [InlineData("3.0.2.0")]
+        public void OldHeaderFillsFieldsClassifiersAndStore(string version)
         {
             Host.Configure();
-            CRODFile rod = Host.ReadRawFile(WriteOldHeader(null));
+            CRODFile rod = Host.ReadRawFile(WriteOldHeader(null, version));
 
             Assert.Equal("old user", rod.UserID);
             Assert.Equal(5u, rod.ObjectCount);
