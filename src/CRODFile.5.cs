@@ -631,10 +631,11 @@ namespace XIFF
 		public void UpdateCorrectionInformation()
 		{
 			// Both config databases are locked so that setting values and serializing the Inspire
-			// database back to a string see one consistent state.
-			lock(ConfigDBMC.IConfigDB.InspireDB)
+			// database back to a string see one consistent state. The assay database is locked
+			// first, in the same order as ReadHeader, so the two cannot deadlock.
+			lock(ConfigDBMC.IConfigDB.AssayDB)
 			{
-				lock(ConfigDBMC.IConfigDB.AssayDB)
+				lock(ConfigDBMC.IConfigDB.InspireDB)
 				{
 					SetInfoToInspireDB();
 					SetInfoToAssistDB();
