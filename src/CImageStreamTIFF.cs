@@ -1463,6 +1463,7 @@ namespace XIFF
         public void Write(long inOffset, SeekOrigin inOrigin, byte[] inData)
         {
             bool validWrite = false;
+            bool reopened = false;
 
             while (validWrite == false)
             {
@@ -1475,7 +1476,13 @@ namespace XIFF
                 }
                 catch
                 {
+                    // A write that fails again on the reopened stream is not transient.
+                    if (reopened)
+                    {
+                        throw;
+                    }
                     CheckedFileStreamCreation();
+                    reopened = true;
                 }
             }
         }
@@ -2110,6 +2117,7 @@ namespace XIFF
         {
             long IFDoffset = 0;
             bool validWriting = false;
+            bool reopened = false;
 
             while (validWriting == false)
             {
@@ -2127,7 +2135,13 @@ namespace XIFF
                 }
                 catch
                 {
+                    // A write that fails again on the reopened stream is not transient.
+                    if (reopened)
+                    {
+                        throw;
+                    }
                     CheckedFileStreamCreation();
+                    reopened = true;
                 }
             }
             return IFDoffset;
@@ -2139,6 +2153,7 @@ namespace XIFF
 
             long IFDoffset = 0;
             bool validWriting = false;
+            bool reopened = false;
 
             while (validWriting == false)
             {
@@ -2156,7 +2171,13 @@ namespace XIFF
                 }
                 catch
                 {
+                    // A write that fails again on the reopened stream is not transient.
+                    if (reopened)
+                    {
+                        throw;
+                    }
                     CheckedFileStreamCreation();
+                    reopened = true;
                 }
             }
             return IFDoffset;
@@ -2167,6 +2188,7 @@ namespace XIFF
         {
             long newiIFDoffset = 0;
             bool validWriting = false;
+            bool reopened = false;
 
             while (validWriting == false)
             {
@@ -2180,7 +2202,13 @@ namespace XIFF
                 }
                 catch
                 {
+                    // A write that fails again on the reopened stream is not transient.
+                    if (reopened)
+                    {
+                        throw;
+                    }
                     CheckedFileStreamCreation();
+                    reopened = true;
                 }
             }
             return newiIFDoffset;

@@ -1138,9 +1138,10 @@ namespace XIFF
 		{
 			ObjectCount	 = nObjectCount;
 			bool bDone	 = false; //whether we are done with the write or not.
+			bool reopened = false;
 				
-			// The loop only ends when both writes succeed. Each failure reopens the stream through
-			// CheckedFileStreamCreation and retries with no limit.
+			// The loop only ends when both writes succeed. A failure reopens the stream through
+			// CheckedFileStreamCreation and retries once; a second failure is thrown.
 			while(!bDone)
 			{
 				try
@@ -1162,7 +1163,12 @@ namespace XIFF
 				}
 				catch 
 				{
+					if (reopened)
+					{
+						throw;
+					}
 					CheckedFileStreamCreation();
+					reopened = true;
 					//otherwise ignore, we will just have to wait for another thread to finish
 				}
 			}
@@ -1179,8 +1185,9 @@ namespace XIFF
 		{
 			SampleVolume	 = sampleVolume;
 			bool bDone	 = false; //whether we are done with the write or not.
+			bool reopened = false;
 				
-			// This loop retries only on IOException; any other exception leaves the method.
+			// This loop retries once, only on IOException; any other exception leaves the method.
 			while(!bDone)
 			{
 				try
@@ -1197,7 +1204,12 @@ namespace XIFF
 				}
 				catch (IOException )
 				{
+					if (reopened)
+					{
+						throw;
+					}
 					CheckedFileStreamCreation();
+					reopened = true;
 					//otherwise ignore, we will just have to wait for another thread to finish
 				}
 			}

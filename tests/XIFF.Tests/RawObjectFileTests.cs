@@ -48,6 +48,11 @@ namespace XIFF.Tests
             Assert.Equal(1, rod.ObjectID);
             Assert.Equal(1, rod.RawObjectID);
             rod.finalize();
+
+            // Appending to a file opened for reading fails instead of retrying for ever.
+            CRODFile reader = new CRODFile(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+            Assert.Throws<System.NotSupportedException>(() => reader.AddIFD(CImageStreamTIFF.CreateMaskIFD(new byte[8], 8, 4, 2, CImageStreamTIFF.TIFF_COMPRESSION_NONE)));
+            reader.finalize();
         }
     }
 }
