@@ -292,7 +292,7 @@ namespace XIFF
                     {
                         for (int i = 0; i < 4; i++)
                         {
-                            myDirEntryAsBytes[8 + i] = entryData[i];
+                            myDirEntryAsBytes[8 + i] = i < entryData.Length ? entryData[i] : (byte)0;
                         }
                     }
 
@@ -339,8 +339,8 @@ namespace XIFF
                 {
                     for (int i = 0; i < 2; i++)
                     {
-                        myDirEntryAsBytes[8 + (2 * i)] = (byte)(entryData[i] % 256);
-                        myDirEntryAsBytes[8 + (2 * i) + 1] = (byte)(entryData[i] / 256);
+                        myDirEntryAsBytes[8 + (2 * i)] = i < entryData.Length ? (byte)(entryData[i] % 256) : (byte)0;
+                        myDirEntryAsBytes[8 + (2 * i) + 1] = i < entryData.Length ? (byte)(entryData[i] / 256) : (byte)0;
                     }
                 }
 
@@ -1401,6 +1401,7 @@ namespace XIFF
             catch
             {
                 CheckedFileStreamCreation();
+                throw;
             }
         }
 
@@ -1416,6 +1417,7 @@ namespace XIFF
                     long IFDOffset;
                     long prevIFDOffset = 0;
 
+                    myIFDList.Clear();
                     myFileStream.Seek(4, SeekOrigin.Begin);
                     myFileStream.Read(temparray, 0, (int)temparray.Length);
                     IFDOffset = BitConverter.ToUInt32(temparray, 0);
@@ -1757,6 +1759,10 @@ namespace XIFF
             lock (this)
             {
                 ImageFileDirectory currentIFD = GetIFD(ifdOffset);
+                if (currentIFD == null)
+                {
+                    return null;
+                }
 
                 ushort imageType;
                 imageType = BitConverter.ToUInt16(currentIFD.GetDirEntry(TIFF_IMAGESTREAM_IFDTYPE), 8);
@@ -1884,6 +1890,10 @@ namespace XIFF
         public unsafe Bitmap GetImage(uint ifdOffset)
         {
             ImageFileDirectory currentIFD = GetIFD(ifdOffset);
+            if (currentIFD == null)
+            {
+                return new Bitmap(32, 32);
+            }
 
             ushort imageType;
             imageType = BitConverter.ToUInt16(currentIFD.GetDirEntry(TIFF_IMAGESTREAM_IFDTYPE), 8);
