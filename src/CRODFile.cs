@@ -291,8 +291,10 @@ namespace XIFF
 			base(fileName, openMode, isHeaderOnly)
 		{
 			// Get Current Logged In User
-			WindowsIdentity currentUser = WindowsIdentity.GetCurrent();
-			Last_Name = currentUser.Name;
+			using (WindowsIdentity currentUser = WindowsIdentity.GetCurrent())
+			{
+				Last_Name = currentUser.Name;
+			}
 			Email = Last_Name + "@";
 
 			this.ObjectCount = 0;
@@ -312,8 +314,10 @@ namespace XIFF
 			base(fileName, openMode, accessMode, shareMode)
 				{
 					// Get Current Logged In User
-					WindowsIdentity currentUser = WindowsIdentity.GetCurrent();
-					this.Last_Name = currentUser.Name;
+					using (WindowsIdentity currentUser = WindowsIdentity.GetCurrent())
+					{
+						this.Last_Name = currentUser.Name;
+					}
 					this.Email = Last_Name + "@";
 
 					this.ObjectCount = 0;
