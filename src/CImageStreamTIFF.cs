@@ -1476,13 +1476,9 @@ namespace XIFF
                     myFileStream.Seek(0, SeekOrigin.End);
                     validWrite = true;
                 }
-                catch
+                catch when (!reopened)
                 {
-                    // A write that fails again on the reopened stream is not transient.
-                    if (reopened)
-                    {
-                        throw;
-                    }
+                    // A second failure, on the reopened stream, is not transient and is thrown.
                     CheckedFileStreamCreation();
                     reopened = true;
                 }
@@ -2143,13 +2139,9 @@ namespace XIFF
                     myLastLinkLocation = newLastLinkLocation;
                     validWriting = true;
                 }
-                catch
+                catch when (!reopened)
                 {
-                    // A write that fails again on the reopened stream is not transient.
-                    if (reopened)
-                    {
-                        throw;
-                    }
+                    // A second failure, on the reopened stream, is not transient and is thrown.
                     CheckedFileStreamCreation();
                     reopened = true;
                 }
@@ -2179,13 +2171,9 @@ namespace XIFF
                     myLastLinkLocation = newLastLinkLocation;
                     validWriting = true;
                 }
-                catch
+                catch when (!reopened)
                 {
-                    // A write that fails again on the reopened stream is not transient.
-                    if (reopened)
-                    {
-                        throw;
-                    }
+                    // A second failure, on the reopened stream, is not transient and is thrown.
                     CheckedFileStreamCreation();
                     reopened = true;
                 }
@@ -2210,13 +2198,9 @@ namespace XIFF
 
                     validWriting = true;
                 }
-                catch
+                catch when (!reopened)
                 {
-                    // A write that fails again on the reopened stream is not transient.
-                    if (reopened)
-                    {
-                        throw;
-                    }
+                    // A second failure, on the reopened stream, is not transient and is thrown.
                     CheckedFileStreamCreation();
                     reopened = true;
                 }

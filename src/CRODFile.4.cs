@@ -22,10 +22,10 @@ namespace XIFF
             }
 
             // ChannelWidth is derived from Gains.Length / ArrayLength only when the file gave no
-            // width but gave gains; with neither it stays zero. For example, 1536 gains over 12 channels gives 128. Integer division drops
+            // width. For example, 1536 gains over 12 channels gives 128. Integer division drops
             // any remainder. The result is still zero when Gains has fewer entries than
             // ArrayLength. Division by a zero ArrayLength throws, and a quotient above 65535 makes
-            // Convert.ToUInt16 throw an overflow exception.
+            // Convert.ToUInt16 throw an overflow exception. With no gains either, it stays zero.
             ConfigDBMC.IConfigDB.InspireDB.ASSIST.ChannelWidth.Set(this.ChannelWidth);
 
             #region Write Align Offsets Information

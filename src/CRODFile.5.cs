@@ -1161,12 +1161,8 @@ namespace XIFF
 
 					bDone = true;
 				}
-				catch 
+				catch when (!reopened)
 				{
-					if (reopened)
-					{
-						throw;
-					}
 					CheckedFileStreamCreation();
 					reopened = true;
 					//otherwise ignore, we will just have to wait for another thread to finish
@@ -1202,12 +1198,8 @@ namespace XIFF
 
 					bDone = true;
 				}
-				catch (IOException )
+				catch (IOException ) when (!reopened)
 				{
-					if (reopened)
-					{
-						throw;
-					}
 					CheckedFileStreamCreation();
 					reopened = true;
 					//otherwise ignore, we will just have to wait for another thread to finish
