@@ -734,13 +734,11 @@ namespace XIFF
                             // the strip offsets entry holds a single strip
                             if ((ushort)entry.Key == CImageStreamTIFF.TIFF_STRIP_OFFSETS)
                             {
-                                byte[] newTypeBytes = new byte[4];
-                                newTypeBytes[0] = (byte)CImageStreamTIFF.COMPRESSION_TYPE_NONE;
-                                byte[] newType = newTypeBytes;
+                                byte[] stripCount = BitConverter.GetBytes(1);
 
                                 for (int i = 0; i < 4; i++)
                                 {
-                                    dirEntry[i + 4] = newType[i];
+                                    dirEntry[i + 4] = stripCount[i];
                                 }
                             }
 
@@ -799,12 +797,12 @@ namespace XIFF
                     datetime = Test.ConstantTime;
                 }
                 //  TIFF Standard Tags
-                AddUnsignedShortEntry( TIFF_SUBFILE_TYPE, 1, 2 );
+                AddUnsignedShortEntry( TIFF_SUBFILE_TYPE, TIFF_BYTE, TIFF_IMAGE_ONE_OF_MANY );
 
                 AddUnsignedLongEntry(TIFF_IMGWIDTH, TIFF_LONG, imgWidth);
                 AddUnsignedLongEntry(TIFF_IMGLENGTH, TIFF_LONG, imgHeight);
                 AddUnsignedShortEntry(TIFF_SAMPLES_PER_PIXEL, TIFF_SHORT, 1);
-                AddUnsignedShortEntry(TIFF_PHOTOMETRIC, TIFF_SHORT, 1);
+                AddUnsignedShortEntry(TIFF_PHOTOMETRIC, TIFF_SHORT, TIFF_PHOTO_B_IS_0);
                 AddUnsignedLongEntry(TIFF_ROWS_PER_STRIP, TIFF_LONG, imgHeight);
                 AddUnsignedShortEntry(TIFF_FILL_ORDER, TIFF_SHORT, 0);
                 AddUnsignedShortEntry(TIFF_PLANAR_CONFIG, TIFF_SHORT, 1);
@@ -832,12 +830,12 @@ namespace XIFF
                     datetime = Test.ConstantTime;
                 }
                 //  TIFF Standard Tags
-                AddUnsignedShortEntry( TIFF_SUBFILE_TYPE, 1, 2 );
+                AddUnsignedShortEntry( TIFF_SUBFILE_TYPE, TIFF_BYTE, TIFF_IMAGE_ONE_OF_MANY );
 
                 AddUnsignedLongEntry(TIFF_IMGWIDTH, TIFF_LONG, imgWidth);
                 AddUnsignedLongEntry(TIFF_IMGLENGTH, TIFF_LONG, imgHeight);
                 AddUnsignedShortEntry(TIFF_SAMPLES_PER_PIXEL, TIFF_SHORT, 1);
-                AddUnsignedShortEntry(TIFF_PHOTOMETRIC, TIFF_SHORT, 1);
+                AddUnsignedShortEntry(TIFF_PHOTOMETRIC, TIFF_SHORT, TIFF_PHOTO_B_IS_0);
                 AddUnsignedLongEntry(TIFF_ROWS_PER_STRIP, TIFF_LONG, imgHeight);
                 AddUnsignedShortEntry(TIFF_FILL_ORDER, TIFF_SHORT, 0);
                 AddUnsignedShortEntry(TIFF_PLANAR_CONFIG, TIFF_SHORT, 1);
@@ -874,12 +872,12 @@ namespace XIFF
                     datetime = Test.ConstantTime;
                 }
                 //  TIFF Standard Tags
-                AddUnsignedShortEntry( TIFF_SUBFILE_TYPE, 1, 2 );
+                AddUnsignedShortEntry( TIFF_SUBFILE_TYPE, TIFF_BYTE, TIFF_IMAGE_ONE_OF_MANY );
 
                 AddUnsignedLongEntry(TIFF_IMGWIDTH, TIFF_LONG, imgWidth);
                 AddUnsignedLongEntry(TIFF_IMGLENGTH, TIFF_LONG, imgHeight);
                 AddUnsignedShortEntry(TIFF_SAMPLES_PER_PIXEL, TIFF_SHORT, 1);
-                AddUnsignedShortEntry(TIFF_PHOTOMETRIC, TIFF_SHORT, 1);
+                AddUnsignedShortEntry(TIFF_PHOTOMETRIC, TIFF_SHORT, TIFF_PHOTO_B_IS_0);
                 AddUnsignedLongEntry(TIFF_ROWS_PER_STRIP, TIFF_LONG, imgHeight);
                 AddUnsignedShortEntry(TIFF_FILL_ORDER, TIFF_SHORT, 0);
                 AddUnsignedShortEntry(TIFF_PLANAR_CONFIG, TIFF_SHORT, 1);
@@ -1128,7 +1126,7 @@ namespace XIFF
                 AddUnsignedLongEntry(TIFF_IMGWIDTH, TIFF_LONG, imgWidth);
                 AddUnsignedLongEntry(TIFF_IMGLENGTH, TIFF_LONG, imgHeight);
                 AddUnsignedShortEntry(TIFF_BITS_PER_SAMPLE, TIFF_SHORT, 8);
-                AddUnsignedShortEntry(TIFF_PHOTOMETRIC, TIFF_SHORT, 1);
+                AddUnsignedShortEntry(TIFF_PHOTOMETRIC, TIFF_SHORT, TIFF_PHOTO_B_IS_0);
                 AddUnsignedShortEntry(TIFF_SAMPLES_PER_PIXEL, TIFF_BYTE, 1);
                 AddUnsignedLongEntry(TIFF_ROWS_PER_STRIP, TIFF_LONG, imgHeight);
                 // image creation date-time

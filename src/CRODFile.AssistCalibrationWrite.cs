@@ -1,4 +1,5 @@
 using System;
+using ConfigDBMC;
 
 namespace XIFF
 {
@@ -35,7 +36,7 @@ namespace XIFF
             if (this.IsGen2System)
             {
                 // Read spatial mag calibration flag and mag
-                if ((!this.SpatialMagCalibration) || (this.Magnification == 40))   // 40X
+                if ((!this.SpatialMagCalibration) || (this.Magnification == ASSIST.MAGNIFICATION_40X))
                 {
                     ConfigDBMC.IConfigDB.InspireDB.ASSIST.XOffsets_Gen2.Set(this.SpatialXAlignOffsets);
                     ConfigDBMC.IConfigDB.InspireDB.ASSIST.YOffsets_Gen2.Set(this.SpatialYAlignOffsets);
@@ -74,7 +75,7 @@ namespace XIFF
             // Files without per-magnification EDF calibration, and 40x files, go to the plain 40x
             // fields whatever their magnification. With EDF mag calibration, only 20x and 60x have
             // their own fields. Any other magnification writes no kernels or offsets.
-            if ((!this.EDFMagCalibration) || (this.Magnification == 40))     // 40X
+            if ((!this.EDFMagCalibration) || (this.Magnification == ASSIST.MAGNIFICATION_40X))
             {
                 #region 40x EDF kernels and offsets
                 // Write exciatation channel 1
@@ -941,7 +942,7 @@ namespace XIFF
                     default:
                         break;
                 }
-            } // if (!this.EDFMagCalibration || (this.Magnification == 40))
+            } // if (!this.EDFMagCalibration || (this.Magnification == ASSIST.MAGNIFICATION_40X))
 
             // EDF is switched on only when both kernel dimensions are positive and EDFFlag is set.
             // This method never switches it off, so a previous true value survives a file without

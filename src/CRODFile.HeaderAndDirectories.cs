@@ -451,7 +451,7 @@ namespace XIFF
 				(ushort) DirectoryTags.IFD_TYPE_ASCII ,InstrumentID);
 
 			ifd.AddDoubleEntry((ushort) DirectoryTags.IDEAS_FLOWSPEED,
-				MAX_NUM_CHANNELS, FlowSpeed);
+				TIFF_DOUBLE, FlowSpeed);
 
 
 			//Version before 3.1 would only parse the first 8 chars of the version strings
@@ -465,7 +465,7 @@ namespace XIFF
 				(ushort) DirectoryTags.IFD_TYPE_UNSIGNEDSHORT, ChannelWidth);
 
 			ifd.AddDoubleEntry((ushort) DirectoryTags.IDEAS_HORIZONTAL_OFFSET,
-				MAX_NUM_CHANNELS, HorizontalOffsetAverage);
+				TIFF_DOUBLE, HorizontalOffsetAverage);
 
 			ifd.AddStringEntry((ushort) DirectoryTags.INSPIRE_DBINFO, 
 				(ushort) DirectoryTags.IFD_TYPE_ASCII, InspireDBInformation);
@@ -489,7 +489,7 @@ namespace XIFF
 				(ushort) DirectoryTags.IFD_TYPE_ASCII, CollectionInformation);
 
 			ifd.AddDoubleEntry((ushort) DirectoryTags.INSPIRE_SAMPLE_VOLUME,
-				MAX_NUM_CHANNELS, SampleVolume);
+				TIFF_DOUBLE, SampleVolume);
 
 			ifd.AddStringEntry((ushort) DirectoryTags.INSPIRE_USAGE_MONITOR, 
 				(ushort) DirectoryTags.IFD_TYPE_ASCII, UsageMonitor);

@@ -28,8 +28,9 @@ namespace XIFF
             // stored as a single strip.
             myImageByteLength = BitConverter.ToUInt32(ifd.GetDirEntry((UInt16)XIFFTAGID.STRIPBYTECOUNTS), 8);
 
-            // The image data is loaded only when the compression tag is absent, is 1, or is 30817;
-            // any other value leaves ImageDataBytes null and the length 0.
+            // The image data is loaded only when the compression tag is absent, is
+            // COMPRESSION_TYPE_NONE, or is COMPRESSION_TYPE_XGS; any other value leaves
+            // ImageDataBytes null and the length 0.
             bool includeImage = false;
             byte[] directoryEntry = ifd.GetDirEntry((UInt16)XIFFTAGID.COMPRESSION);
             if (directoryEntry != null)
@@ -37,30 +38,30 @@ namespace XIFF
                 // CompressionType is kept on the object even when the image is skipped, so callers
                 // can see which scheme stopped it loading.
                 CompressionType = BitConverter.ToUInt16(directoryEntry, 8);
-                if (CompressionType == 1 || CompressionType == 30817)
+                if (CompressionType == COMPRESSION_TYPE_NONE || CompressionType == COMPRESSION_TYPE_XGS)
                 {
                     includeImage = true;
                 }
             }
             else
             {
-                // A missing compression tag is treated as 1, the TIFF default for uncompressed
-                // data.
-                CompressionType = 1;
+                // A missing compression tag is treated as COMPRESSION_TYPE_NONE, the TIFF default
+                // for uncompressed data.
+                CompressionType = COMPRESSION_TYPE_NONE;
                 includeImage = true;
             }
 
             if (includeImage)
             {
-                // Mode 1 is passed for 30817 and mode 2 for every other accepted value, which here
-                // means 1.
-                if (CompressionType == 30817)
+                // DECOMPRESS is passed for COMPRESSION_TYPE_XGS and NO_DECOMPRESS for every other
+                // accepted value, which here means COMPRESSION_TYPE_NONE.
+                if (CompressionType == COMPRESSION_TYPE_XGS)
                 {
-                    ReadISImageIFD(ifd, ref ImageDataBytes, ref myImageByteLength, 1);
+                    ReadISImageIFD(ifd, ref ImageDataBytes, ref myImageByteLength, DECOMPRESS);
                 }
                 else
                 {
-                    ReadISImageIFD(ifd, ref ImageDataBytes, ref myImageByteLength, 2);
+                    ReadISImageIFD(ifd, ref ImageDataBytes, ref myImageByteLength, NO_DECOMPRESS);
                 }
             }
             else
@@ -80,22 +81,22 @@ namespace XIFF
             CameraTime = BitConverter.ToUInt32(ifd.GetDirEntry((UInt16)XIFFTAGID.CAMERA_LINE_TIME_INSPIRE), 8);
 
             // The centroid and the four per-channel arrays are reset first, so a record without
-            // tag 33052 ends with zeros rather than the previous record's values.
+            // background means ends with zeros rather than the previous record's values.
             RawCentroidX = RawCentroidY = 0;
             BackgroundMeans = new double[ChannelCount];
             BackgroundStds = new double[ChannelCount];
             SaturationCounts = new double[ChannelCount];
             SaturationPercents = new double[ChannelCount];
             int numPopulateChannels = ChannelCount;
-            // Only tag 33052 is checked; tags 33053 to 33055 are read on the assumption that they
-            // appear alongside it.
-            if (ifd.GetEntryData(33052) != null)
+            // Only the background means are checked; the standard deviations and saturation
+            // tags are read on the assumption that they appear alongside them.
+            if (ifd.GetEntryData(TIFF_IMAGESTREAM_BG_MEAN) != null)
             {
                 double[] bgmeans = null, bgstds = null, satcnts = null, satperc = null;
-                retDoubleData(ifd.GetEntryData(33052), ref bgmeans);
-                retDoubleData(ifd.GetEntryData(33053), ref bgstds);
-                retDoubleData(ifd.GetEntryData(33054), ref satcnts);
-                retDoubleData(ifd.GetEntryData(33055), ref satperc);
+                retDoubleData(ifd.GetEntryData(TIFF_IMAGESTREAM_BG_MEAN), ref bgmeans);
+                retDoubleData(ifd.GetEntryData(TIFF_IMAGESTREAM_BG_STD), ref bgstds);
+                retDoubleData(ifd.GetEntryData(TIFF_IMAGESTREAM_SATURATION_COUNT), ref satcnts);
+                retDoubleData(ifd.GetEntryData(TIFF_IMAGESTREAM_SATURATION_PERCENT), ref satperc);
                 RawCentroidX = RawCentroidY = 0;
                 // The copy is capped at the shorter of ChannelCount and the stored means. For
                 // example, ChannelCount 12 with 6 stored means fills channels 0 to 5 and leaves 6
@@ -114,12 +115,12 @@ namespace XIFF
                     SaturationCounts[cc] = satcnts[cc];
                     SaturationPercents[cc] = satperc[cc];
                 }
-                // Only tag 33071 is checked, and tag 33072 is read with it. The centroid stays at
-                // zero unless both the background tags and 33071 are present.
-                if (ifd.GetEntryData(33071) != null)
+                // Only the raw centroid X is checked, and Y is read with it. The centroid stays at
+                // zero unless both the background tags and the raw centroid X are present.
+                if (ifd.GetEntryData(TIFF_IMAGESTREAM_RAW_CENTROID_X) != null)
                 {
-                    RawCentroidX = BitConverter.ToDouble(ifd.GetEntryData(33071), 0);
-                    RawCentroidY = BitConverter.ToDouble(ifd.GetEntryData(33072), 0);
+                    RawCentroidX = BitConverter.ToDouble(ifd.GetEntryData(TIFF_IMAGESTREAM_RAW_CENTROID_X), 0);
+                    RawCentroidY = BitConverter.ToDouble(ifd.GetEntryData(TIFF_IMAGESTREAM_RAW_CENTROID_Y), 0);
                 }
             }
             // When RAWOBJNUM is absent, the raw object ID falls back to the distributed object
@@ -149,37 +150,38 @@ namespace XIFF
             Height = BitConverter.ToUInt32(ifd.GetDirEntry((UInt16)XIFFTAGID.IMAGELENGTH), 8);
             myMaskByteLength = BitConverter.ToUInt32(ifd.GetDirEntry((UInt16)XIFFTAGID.STRIPBYTECOUNTS), 8);
 
-            // The compression tag is checked only when compressFlag is 1. For any other flag, the
-            // mask is always read with mode 2.
-            if (compressFlag == 1)
+            // The compression tag is checked only when compressFlag is DECOMPRESS. For any other
+            // flag, the mask is always read with NO_DECOMPRESS.
+            if (compressFlag == DECOMPRESS)
             {
                 bool includeImage = false;
                 byte[] directoryEntry = ifd.GetDirEntry((UInt16)XIFFTAGID.COMPRESSION);
                 if (directoryEntry != null)
                 {
                     CompressionType = BitConverter.ToUInt16(directoryEntry, 8);
-                    // The mask accepts compression 30818, where the image accepts 30817. Mode 1 is
-                    // used for 30818 and mode 2 for an uncompressed mask.
-                    if (CompressionType == 1 || CompressionType == 30818)
+                    // The mask accepts COMPRESSION_TYPE_RLE, where the image accepts
+                    // COMPRESSION_TYPE_XGS. DECOMPRESS is used for RLE and NO_DECOMPRESS for an
+                    // uncompressed mask.
+                    if (CompressionType == COMPRESSION_TYPE_NONE || CompressionType == COMPRESSION_TYPE_RLE)
                     {
                         includeImage = true;
                     }
                 }
                 else
                 {
-                    CompressionType = 1;
+                    CompressionType = COMPRESSION_TYPE_NONE;
                     includeImage = true;
                 }
 
                 if (includeImage)
                 {
-                    if (CompressionType == 30818)
+                    if (CompressionType == COMPRESSION_TYPE_RLE)
                     {
-                        ReadISMaskIFD(ifd, ref MaskDataBytes, ref myMaskByteLength, 1);
+                        ReadISMaskIFD(ifd, ref MaskDataBytes, ref myMaskByteLength, DECOMPRESS);
                     }
                     else
                     {
-                        ReadISMaskIFD(ifd, ref MaskDataBytes, ref myMaskByteLength, 2);
+                        ReadISMaskIFD(ifd, ref MaskDataBytes, ref myMaskByteLength, NO_DECOMPRESS);
                     }
                 }
                 else
@@ -190,7 +192,7 @@ namespace XIFF
             }
             else
             {
-                ReadISMaskIFD(ifd, ref MaskDataBytes, ref myMaskByteLength, 2);
+                ReadISMaskIFD(ifd, ref MaskDataBytes, ref myMaskByteLength, NO_DECOMPRESS);
             }
         }
 

@@ -126,9 +126,8 @@ namespace XIFF
             // assignment must come before this call.
             createRODIIFD(inspireHeaderIFD);
             inspireHeaderIFD.AddStringEntry((ushort)TIFFTags.CrossTalkMatrix, (ushort)TIFFType.asciiType, this.CrossTalkMatrixName);
-            // The crosstalk values are written as MAX_NUM_CHANNELS doubles taken from
-            // CrossTalkMatrix.
-            inspireHeaderIFD.AddDoubleArrayEntry((ushort)TIFFTags.CrossTalkValue, CRODFile.MAX_NUM_CHANNELS, this.CrossTalkMatrix);
+            // The crosstalk values are written as doubles taken from CrossTalkMatrix.
+            inspireHeaderIFD.AddDoubleArrayEntry((ushort)TIFFTags.CrossTalkValue, TIFF_DOUBLE, this.CrossTalkMatrix);
 
             // The associated RIF entry is written only when RIFFileName is empty; a non-empty name
             // produces no entry here.
@@ -243,7 +242,7 @@ namespace XIFF
             ImageFileDirectory inspireHeaderIFD = new ImageFileDirectory();
             createRODIIFD(inspireHeaderIFD);
             inspireHeaderIFD.AddStringEntry((ushort)TIFFTags.CrossTalkMatrix, (ushort)TIFFType.asciiType, xtalkMatrixName);
-            inspireHeaderIFD.AddDoubleArrayEntry((ushort)TIFFTags.CrossTalkValue, CRODFile.MAX_NUM_CHANNELS, xtalkMatrix);
+            inspireHeaderIFD.AddDoubleArrayEntry((ushort)TIFFTags.CrossTalkValue, TIFF_DOUBLE, xtalkMatrix);
             // A header built from a raw file is always marked as not merged.
             inspireHeaderIFD.AddLongEntry((ushort)TIFFTags.MergedCIFFlag, (ushort)TIFFType.longType, 0);
 
@@ -414,14 +413,14 @@ namespace XIFF
                         mysegment.segment(ptrImageDataBytes, ptrSegData, (int)inWidth / inChannelCount, inChannelCount, (int)inHeight, (int)threshold, ptrMaskBytes, isFlowSight);
         }
 
-        // Read the mask image from the file. Support both compressed (type == 1)
-        // and none compressed (type == 2) mask images.
+        // Read the mask image from the file. Support both compressed (DECOMPRESS)
+        // and none compressed (NO_DECOMPRESS) mask images.
         public void ReadMaskIFD(ImageFileDirectory ifd, ushort compressFlag)
         {
             bool ret = false;
 
-            // With a compressed flag, the Compression tag selects the mask decoder: mode 1 for
-            // ISCompression and mode 2 for none. A missing tag is read as no compression. Any
+            // With a compressed flag, the Compression tag selects the mask decoder: DECOMPRESS for
+            // ISCompression and NO_DECOMPRESS for none. A missing tag is read as no compression. Any
             // other compression type leaves no mask and a length of zero.
             if (compressFlag == (ushort)TIFFProperties.WriteImageCompressed)
             {
@@ -442,9 +441,9 @@ namespace XIFF
                 if (ret)
                 {
                     if (CompressionType == (ushort)TIFFProperties.ISCompression)
-                        ReadISMaskIFD(ifd, ref MaskDataBytes, ref MaskBytesLength, 1);
+                        ReadISMaskIFD(ifd, ref MaskDataBytes, ref MaskBytesLength, DECOMPRESS);
                     else
-                        ReadISMaskIFD(ifd, ref MaskDataBytes, ref MaskBytesLength, 2);
+                        ReadISMaskIFD(ifd, ref MaskDataBytes, ref MaskBytesLength, NO_DECOMPRESS);
                 }
                 else
                 {
@@ -453,7 +452,7 @@ namespace XIFF
                 }
             }
             else
-                ReadISMaskIFD(ifd, ref MaskDataBytes, ref MaskBytesLength, 2);
+                ReadISMaskIFD(ifd, ref MaskDataBytes, ref MaskBytesLength, NO_DECOMPRESS);
         }
 
         // Read the header from the TIFF image file
