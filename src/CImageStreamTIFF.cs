@@ -261,8 +261,7 @@ namespace XIFF
             {
                 if (entryData != null)
                 {
-                    byte[] bt = { 0, 0 };
-                    bt = BitConverter.GetBytes(tag);
+                    byte[] bt = BitConverter.GetBytes(tag);
                     for (int i = 0; i < 2; i++)
                     {
                         myDirEntryAsBytes[i] = bt[i];
@@ -286,7 +285,7 @@ namespace XIFF
                         {
                             myDirEntryAsBytes[8 + i] = 0;
                         }
-                        myEntryDataList.Add((ushort)tag, entryData.Clone());
+                        myEntryDataList.Add(tag, entryData.Clone());
                     }
                     else
                     {
@@ -302,8 +301,7 @@ namespace XIFF
 
             public void AddUnsignedShortArrayEntry(ushort tag, ushort type, ushort[] entryData)
             {
-                byte[] bt = { 0, 0 };
-                bt = BitConverter.GetBytes(tag);
+                byte[] bt = BitConverter.GetBytes(tag);
                 for (int i = 0; i < 2; i++)
                 {
                     myDirEntryAsBytes[i] = bt[i];
@@ -333,7 +331,7 @@ namespace XIFF
                         newEntry[2 * i] = (byte)(entryData[i] % 256);
                         newEntry[2 * i + 1] = (byte)(entryData[i] / 256);
                     }
-                    myEntryDataList.Add((ushort)tag, newEntry);
+                    myEntryDataList.Add(tag, newEntry);
                 }
                 else
                 {
@@ -349,8 +347,7 @@ namespace XIFF
 
             public void AddUnsignedLongEntry(ushort tag, ushort type, uint entryData)
             {
-                byte[] bt = { 0, 0 };
-                bt = BitConverter.GetBytes(tag);
+                byte[] bt = BitConverter.GetBytes(tag);
                 for (int i = 0; i < 2; i++)
                 {
                     myDirEntryAsBytes[i] = bt[i];
@@ -379,8 +376,7 @@ namespace XIFF
 
             public void AddLongEntry(ushort tag, ushort type, int entryData)
             {
-                byte[] bt = { 0, 0 };
-                bt = BitConverter.GetBytes(tag);
+                byte[] bt = BitConverter.GetBytes(tag);
                 for (int i = 0; i < 2; i++)
                 {
                     myDirEntryAsBytes[i] = bt[i];
@@ -409,8 +405,7 @@ namespace XIFF
 
             public void AddLongArrayEntry(ushort tag, ushort type, long[] laEntryData)
             {
-                byte[] bt = { 0, 0 };
-                bt = BitConverter.GetBytes(tag);
+                byte[] bt = BitConverter.GetBytes(tag);
                 for (int i = 0; i < 2; i++)
                 {
                     myDirEntryAsBytes[i] = bt[i];
@@ -449,8 +444,7 @@ namespace XIFF
 
             public void AddUnsignedShortEntry(ushort tag, ushort type, ushort entryData)
             {
-                byte[] bt = { 0, 0 };
-                bt = BitConverter.GetBytes(tag);
+                byte[] bt = BitConverter.GetBytes(tag);
                 for (int i = 0; i < 2; i++)
                 {
                     myDirEntryAsBytes[i] = bt[i];
@@ -479,8 +473,7 @@ namespace XIFF
 
             public void AddShortEntry(ushort tag, ushort type, short entryData)
             {
-                byte[] bt = { 0, 0 };
-                bt = BitConverter.GetBytes(tag);
+                byte[] bt = BitConverter.GetBytes(tag);
                 for (int i = 0; i < 2; i++)
                 {
                     myDirEntryAsBytes[i] = bt[i];
@@ -511,8 +504,7 @@ namespace XIFF
             {
                 if (strEntryData == null)
                     return;
-                byte[] bt = { 0, 0 };
-                bt = BitConverter.GetBytes(tag);
+                byte[] bt = BitConverter.GetBytes(tag);
                 for (int i = 0; i < 2; i++)
                 {
                     myDirEntryAsBytes[i] = bt[i];
@@ -604,8 +596,7 @@ namespace XIFF
 
             public void AddDoubleEntry(ushort tag, ushort type, double dEntryData)
             {
-                byte[] bt = { 0, 0 };
-                bt = BitConverter.GetBytes(tag);
+                byte[] bt = BitConverter.GetBytes(tag);
                 for (int i = 0; i < 2; i++)
                 {
                     myDirEntryAsBytes[i] = bt[i];
@@ -635,8 +626,7 @@ namespace XIFF
 
             public void AddDoubleArrayEntry(ushort tag, ushort type, double[] daEntryData)
             {
-                byte[] bt = { 0, 0 };
-                bt = BitConverter.GetBytes(tag);
+                byte[] bt = BitConverter.GetBytes(tag);
                 for (int i = 0; i < 2; i++)
                 {
                     myDirEntryAsBytes[i] = bt[i];
@@ -1012,7 +1002,7 @@ namespace XIFF
                 byte[] zBuf = new byte[2 * imgWidth * imgHeight];
                 int size = byte16_xgs_compress(zBuf, entryData, Convert.ToInt32(imgHeight), Convert.ToInt32(imgWidth));
 
-                if (size >= 0 && compressed == true)
+                if (size >= 0 && compressed)
                 {
                     byte[] zData = new byte[size];
                     for (int i = 0; i < size; i++)
@@ -1094,19 +1084,19 @@ namespace XIFF
                             shortEntry[i] = compressedData[i];
                         }
                         AddByteArrayEntry(TIFF_STRIP_OFFSETS, TIFF_LONG, shortEntry);
-                        AddUnsignedLongEntry(TIFF_STRIP_BYTES, TIFF_LONG, (uint)byteLength);
+                        AddUnsignedLongEntry(TIFF_STRIP_BYTES, TIFF_LONG, byteLength);
                     }
                     else
                     {
                         AddUnsignedShortEntry(TIFF_COMPRESSION, TIFF_SHORT, TIFF_COMPRESSION_NONE);
-                        AddUnsignedLongEntry(TIFF_STRIP_BYTES, TIFF_LONG, (uint)origByteLength);
+                        AddUnsignedLongEntry(TIFF_STRIP_BYTES, TIFF_LONG, origByteLength);
                         AddByteArrayEntry(TIFF_STRIP_OFFSETS, TIFF_LONG, entryData);
                     }
                 }
                 else
                 {
                     AddUnsignedShortEntry(TIFF_COMPRESSION, TIFF_SHORT, COMPRESSION_TYPE_RLE);
-                    AddUnsignedLongEntry(TIFF_STRIP_BYTES, TIFF_LONG, Convert.ToUInt32(byteLength));
+                    AddUnsignedLongEntry(TIFF_STRIP_BYTES, TIFF_LONG, byteLength);
                     AddByteArrayEntry(TIFF_STRIP_OFFSETS, TIFF_LONG, entryData);
                 }
 
@@ -1209,7 +1199,7 @@ namespace XIFF
             try
             {
                 myFileStream.Seek(4, SeekOrigin.Begin);
-                myFileStream.Read(temparray, 0, (int)temparray.Length);
+                myFileStream.Read(temparray, 0, temparray.Length);
                 IFDOffset = BitConverter.ToUInt32(temparray, 0);
 
                 ushort entryCount = 0;
@@ -1391,8 +1381,7 @@ namespace XIFF
         {
             try
             {
-                byte[] loc = new byte[4];
-                loc = System.BitConverter.GetBytes((uint)newIIFDLoc);
+                byte[] loc = System.BitConverter.GetBytes((uint)newIIFDLoc);
                 myFileStream.Seek(4, SeekOrigin.Begin);
                 myFileStream.Write(loc, 0, 4);
             }
@@ -1417,7 +1406,7 @@ namespace XIFF
 
                     myIFDList.Clear();
                     myFileStream.Seek(4, SeekOrigin.Begin);
-                    myFileStream.Read(temparray, 0, (int)temparray.Length);
+                    myFileStream.Read(temparray, 0, temparray.Length);
                     IFDOffset = BitConverter.ToUInt32(temparray, 0);
 
                     ushort entryCount = 0;
@@ -1555,8 +1544,7 @@ namespace XIFF
                                 entryDataList.Add(dirEntryTag, entryData.Clone());
                             }
                         }
-                        ImageFileDirectory theReadIFD = currentIFD;
-                        return theReadIFD;
+                        return currentIFD;
                     }
                     catch (Exception e)
                     {
@@ -1717,7 +1705,7 @@ namespace XIFF
                         }
 
                         zBuf.CopyTo(ImageDataBytes, 0);
-                        ByteLength = Convert.ToUInt32(2 * imgWidth * imgHeight);
+                        ByteLength = 2 * imgWidth * imgHeight;
                     }
                     else
                     {
@@ -1758,8 +1746,7 @@ namespace XIFF
                     return null;
                 }
 
-                ushort imageType;
-                imageType = BitConverter.ToUInt16(currentIFD.GetDirEntry(TIFF_IMAGESTREAM_IFDTYPE), 8);
+                ushort imageType = BitConverter.ToUInt16(currentIFD.GetDirEntry(TIFF_IMAGESTREAM_IFDTYPE), 8);
 
                 if (imageType != IMAGE_IFD && imageType != MASK_IFD)
                 {
@@ -1889,8 +1876,7 @@ namespace XIFF
                 return new Bitmap(32, 32);
             }
 
-            ushort imageType;
-            imageType = BitConverter.ToUInt16(currentIFD.GetDirEntry(TIFF_IMAGESTREAM_IFDTYPE), 8);
+            ushort imageType = BitConverter.ToUInt16(currentIFD.GetDirEntry(TIFF_IMAGESTREAM_IFDTYPE), 8);
 
             if (imageType != IMAGE_IFD && imageType != MASK_IFD)
             {
@@ -2072,20 +2058,16 @@ namespace XIFF
             uint width, uint height, int ObjectID, double FlowSpeed, uint cameraLine, uint cameraTime, int rawObjectID,
             double[] BgMeans, double[] BgStds, double[] SatCount, double[] SatPercent, double centerX, double centerY)
         {
-            ImageFileDirectory rifIFD = new Grayscale16IFD(grayscaleData, width,
+            return new Grayscale16IFD(grayscaleData, width,
                 height, ObjectID, FlowSpeed, cameraLine, cameraTime, rawObjectID, BgMeans, BgStds,SatCount, SatPercent, centerX, centerY );
-
-            return rifIFD;
         }
 
         public static ImageFileDirectory CreateCifImageIFD(byte[] grayscaleData,
             uint width, uint height, int ObjectID, double FlowSpeed, uint cameraLine, uint cameraTime, int rawObjectID,
             double[] BgMeans, double[] BgStds, double[] SatCount, double[] SatPercent, double centerX, double centerY)
         {
-            ImageFileDirectory cifIFD = new Grayscale16IFD(grayscaleData, width,
+            return new Grayscale16IFD(grayscaleData, width,
                 height, ObjectID, FlowSpeed, cameraLine, cameraTime, rawObjectID, BgMeans, BgStds, SatCount, SatPercent, centerX, centerY);
-
-            return cifIFD;
         }
 
         //this version is used by Merge, does not supply an object count
@@ -2093,18 +2075,14 @@ namespace XIFF
             uint width, uint height, double FlowSpeed, uint cameraLine, uint cameraTime, int rawObjectID,
             double[] BgMeans, double[] BgStds, double[] SatCount, double[] SatPercent, double centerX, double centerY)
         {
-            ImageFileDirectory cifIFD = new Grayscale16IFD(grayscaleData, width,
+            return new Grayscale16IFD(grayscaleData, width,
                 height, FlowSpeed, cameraLine, cameraTime, rawObjectID, BgMeans, BgStds, SatCount, SatPercent, centerX, centerY);
-
-            return cifIFD;
         }
 
         public static ImageFileDirectory CreateMaskIFD(byte[] maskData, uint byteLength, uint width,
             uint height, ushort compressionType)
         {
-            ImageFileDirectory maskIFD = new MaskIFD(maskData, byteLength, width, height, 0, 0, compressionType);
-
-            return maskIFD;
+            return new MaskIFD(maskData, byteLength, width, height, 0, 0, compressionType);
         }
 
 
@@ -2113,8 +2091,7 @@ namespace XIFF
         #region Append IFD Methods ( UpdateLastIFD(), AddIFD(), AddNewIDD() )
         public void UpdateLastIFD(ImageFileDirectory newIFD, long IFDoffset)
         {
-            long newLastLinkLocation = newIFD.write(myFileStream, IFDoffset, 0);
-            myLastLinkLocation = newLastLinkLocation;
+            myLastLinkLocation = newIFD.write(myFileStream, IFDoffset, 0);
         }
 
         public long AddIFD(ImageFileDirectory newIFD)
@@ -2192,7 +2169,7 @@ namespace XIFF
                 {
                     newiIFDoffset = myFileStream.Seek(0, SeekOrigin.End);
 
-                    long temp = newIFD.write(myFileStream, newiIFDoffset, (long)myIFDList[1]);
+                    newIFD.write(myFileStream, newiIFDoffset, (long)myIFDList[1]);
 
                     validWriting = true;
                 }

@@ -66,7 +66,6 @@ namespace XIFF
 			else
 			{
 				ConfigDBMC.IConfigDB.AssayDB.Illumination.ExLaser1SourcePowerOn.Set(Ex405OnOff);
-				ConfigDBMC.IConfigDB.AssayDB.Illumination.ExLaser1SourcePowerOn.Set(Ex405OnOff);
 				ConfigDBMC.IConfigDB.AssayDB.Illumination.ExLaser1SourceIntensityWatts.Set(Ex405Intensity);
 
 				ConfigDBMC.IConfigDB.AssayDB.Illumination.ExLaser2SourcePowerOn.Set(Ex488OnOff);
@@ -413,7 +412,7 @@ namespace XIFF
 			// Write to Inspire.dll - Image Group so that You know How many channels there are
 
 			ConfigDBMC.IConfigDB.InspireDB.Imaging.ChannelCount.Set(ChannelCount);
-			ConfigDBMC.IConfigDB.InspireDB.Camera.CameraBitsPerPixel.Set(Convert.ToInt32(NofBitsPerPixel));
+			ConfigDBMC.IConfigDB.InspireDB.Camera.CameraBitsPerPixel.Set(NofBitsPerPixel);
 			ConfigDBMC.IConfigDB.InspireDB.Imaging.SecondCameraPresent.Set(SecondCameraPresent);
 			ConfigDBMC.IConfigDB.InspireDB.Imaging.CameraVersion.Set(this.IsNewCamera);
 	        ConfigDBMC.IConfigDB.InspireDB.Imaging.ObjectMaskThresholdParam.Set(MaskThreshold);

@@ -177,7 +177,7 @@ namespace XIFF
                         ExcCh12Kernel = ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib_ExCh8Kernel.Get();
                     }
                     //End ASSIST 2.9 Bin Cutting
-                    if (this.ArrayLength == (int)ASSIST.MAX_NUM_CHANNELS)
+                    if (this.ArrayLength == ASSIST.MAX_NUM_CHANNELS)
                     {
                         ExcCh7Kernel = ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib_ExCh7Kernel.Get();
                         ExcCh8Kernel = ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib_ExCh8Kernel.Get();
@@ -230,7 +230,7 @@ namespace XIFF
                             }
                             //End ASSIST 2.9 Bin Cutting
 
-                            if (this.ArrayLength == (int)ASSIST.MAX_NUM_CHANNELS)
+                            if (this.ArrayLength == ASSIST.MAX_NUM_CHANNELS)
                             {
                                 ExcCh7Kernel = ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib20x_ExCh7Kernel.Get();
                                 ExcCh8Kernel = ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib20x_ExCh8Kernel.Get();
@@ -281,7 +281,7 @@ namespace XIFF
                             }
                             //End ASSIST 2.9 Bin Cutting
 
-                            if (this.ArrayLength == (int)ASSIST.MAX_NUM_CHANNELS)
+                            if (this.ArrayLength == ASSIST.MAX_NUM_CHANNELS)
                             {
                                 ExcCh7Kernel = ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib60x_ExCh7Kernel.Get();
                                 ExcCh8Kernel = ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib60x_ExCh8Kernel.Get();
@@ -321,7 +321,7 @@ namespace XIFF
 
             // There is one dark-current offset per pixel column across all channels. For example,
             // ChannelWidth 88 and ArrayLength 6 give 528 entries.
-            iDCorrSize = (int)this.ChannelWidth * (int)this.ArrayLength;
+            iDCorrSize = this.ChannelWidth * this.ArrayLength;
 
             DarkCurrentValues = null;
             // A fresh array starts at zero. When data is already corrected, or no table fits,
@@ -429,21 +429,21 @@ namespace XIFF
                     // channel 3 at 264. The 128-per-channel buffer holds this only while
                     // ChannelWidth is 128 or less.
                     BFGainValues = new double[ArrayLength * 128];
-                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan1_GEN2.Get(), 0, BFGainValues, 0, (int)ChannelWidth);                    
-                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan2_GEN2.Get(), 0, BFGainValues, (int)ChannelWidth, (int)ChannelWidth);                    
-                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan3_GEN2.Get(), 0, BFGainValues, 2 * (int)ChannelWidth, (int)ChannelWidth);                    
-                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan4_GEN2.Get(), 0, BFGainValues, 3 * (int)ChannelWidth, (int)ChannelWidth);                    
-                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan5_GEN2.Get(), 0, BFGainValues, 4 * (int)ChannelWidth, (int)ChannelWidth);                    
-                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan6_GEN2.Get(), 0, BFGainValues, 5 * (int)ChannelWidth, (int)ChannelWidth);
+                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan1_GEN2.Get(), 0, BFGainValues, 0, ChannelWidth);                    
+                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan2_GEN2.Get(), 0, BFGainValues, ChannelWidth, ChannelWidth);                    
+                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan3_GEN2.Get(), 0, BFGainValues, 2 * ChannelWidth, ChannelWidth);                    
+                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan4_GEN2.Get(), 0, BFGainValues, 3 * ChannelWidth, ChannelWidth);                    
+                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan5_GEN2.Get(), 0, BFGainValues, 4 * ChannelWidth, ChannelWidth);                    
+                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan6_GEN2.Get(), 0, BFGainValues, 5 * ChannelWidth, ChannelWidth);
                     
                     if (ArrayLength == ASSIST.MAX_NUM_CHANNELS)
                     {
-                        Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan7_GEN2.Get(), 0, BFGainValues, 6 * (int)ChannelWidth, (int)ChannelWidth);    
-                        Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan8_GEN2.Get(), 0, BFGainValues, 7 * (int)ChannelWidth, (int)ChannelWidth);    
-                        Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan9_GEN2.Get(), 0, BFGainValues, 8 * (int)ChannelWidth, (int)ChannelWidth);    
-                        Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan10_GEN2.Get(), 0, BFGainValues, 9 * (int)ChannelWidth, (int)ChannelWidth);
-                        Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan11_GEN2.Get(), 0, BFGainValues, 10 * (int)ChannelWidth, (int)ChannelWidth);
-                        Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan12_GEN2.Get(), 0, BFGainValues, 11 * (int)ChannelWidth, (int)ChannelWidth);
+                        Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan7_GEN2.Get(), 0, BFGainValues, 6 * ChannelWidth, ChannelWidth);    
+                        Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan8_GEN2.Get(), 0, BFGainValues, 7 * ChannelWidth, ChannelWidth);    
+                        Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan9_GEN2.Get(), 0, BFGainValues, 8 * ChannelWidth, ChannelWidth);    
+                        Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan10_GEN2.Get(), 0, BFGainValues, 9 * ChannelWidth, ChannelWidth);
+                        Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan11_GEN2.Get(), 0, BFGainValues, 10 * ChannelWidth, ChannelWidth);
+                        Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan12_GEN2.Get(), 0, BFGainValues, 11 * ChannelWidth, ChannelWidth);
                     }
                     // Each channel block is copied to the same position in Gains, so Gains keeps
                     // the ChannelWidth-stride layout.
@@ -457,22 +457,22 @@ namespace XIFF
                 {
                     // Each stored per-channel table must hold at least ChannelWidth values for
                     // these copies to succeed.
-                    BFGainValues = new double[ArrayLength * (int)ASSIST.RAW_CHANNEL_WIDTH];
-                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan1.Get(), 0, BFGainValues, 0, (int)ChannelWidth);
-                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan2.Get(), 0, BFGainValues, (int)ChannelWidth, (int)ChannelWidth);
-                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan3.Get(), 0, BFGainValues, 2 * (int)ChannelWidth, (int)ChannelWidth);
-                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan4.Get(), 0, BFGainValues, 3 * (int)ChannelWidth, (int)ChannelWidth);
-                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan5.Get(), 0, BFGainValues, 4 * (int)ChannelWidth, (int)ChannelWidth);
-                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan6.Get(), 0, BFGainValues, 5 * (int)ChannelWidth, (int)ChannelWidth);
+                    BFGainValues = new double[ArrayLength * ASSIST.RAW_CHANNEL_WIDTH];
+                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan1.Get(), 0, BFGainValues, 0, ChannelWidth);
+                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan2.Get(), 0, BFGainValues, ChannelWidth, ChannelWidth);
+                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan3.Get(), 0, BFGainValues, 2 * ChannelWidth, ChannelWidth);
+                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan4.Get(), 0, BFGainValues, 3 * ChannelWidth, ChannelWidth);
+                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan5.Get(), 0, BFGainValues, 4 * ChannelWidth, ChannelWidth);
+                    Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan6.Get(), 0, BFGainValues, 5 * ChannelWidth, ChannelWidth);
 
                     if (ArrayLength == ASSIST.MAX_NUM_CHANNELS)
                     {
-                       Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan7.Get(), 0, BFGainValues, 6 * (int)ChannelWidth, (int)ChannelWidth);    
-                       Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan8.Get(), 0, BFGainValues, 7 * (int)ChannelWidth, (int)ChannelWidth);    
-                       Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan9.Get(), 0, BFGainValues, 8 * (int)ChannelWidth, (int)ChannelWidth);    
-                       Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan10.Get(), 0, BFGainValues, 9 * (int)ChannelWidth, (int)ChannelWidth);
-                       Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan11.Get(), 0, BFGainValues, 10 * (int)ChannelWidth, (int)ChannelWidth);
-                       Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan12.Get(), 0, BFGainValues, 11 * (int)ChannelWidth, (int)ChannelWidth);
+                       Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan7.Get(), 0, BFGainValues, 6 * ChannelWidth, ChannelWidth);    
+                       Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan8.Get(), 0, BFGainValues, 7 * ChannelWidth, ChannelWidth);    
+                       Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan9.Get(), 0, BFGainValues, 8 * ChannelWidth, ChannelWidth);    
+                       Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan10.Get(), 0, BFGainValues, 9 * ChannelWidth, ChannelWidth);
+                       Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan11.Get(), 0, BFGainValues, 10 * ChannelWidth, ChannelWidth);
+                       Array.Copy(ConfigDBMC.IConfigDB.InspireDB.ASSIST.BFGainXChan12.Get(), 0, BFGainValues, 11 * ChannelWidth, ChannelWidth);
                     }
                     // Each channel block is copied to the same position in Gains, as for the new
                     // camera.
@@ -521,8 +521,6 @@ namespace XIFF
                     BFCrossTalkCoefficientsChan12[(int)ASSIST.Channel.CHANNEL_12] = 1.0;
                 }
             }
-           
-            return;
         }
         #endregion
     }

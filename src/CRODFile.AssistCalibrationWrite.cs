@@ -331,32 +331,32 @@ namespace XIFF
                 {
                     // Kernel size and offsets are written only when positive. A zero from the file
                     // leaves the existing DB value unchanged rather than clearing it.
-                    ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib_KernelWidth.Set(Convert.ToInt32(this.KernelWidth));
+                    ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib_KernelWidth.Set(this.KernelWidth);
                 }
 
                 if (this.KernelHeight > 0)
                 {
-                    ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib_KernelHeight.Set(Convert.ToInt32(this.KernelHeight));
+                    ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib_KernelHeight.Set(this.KernelHeight);
                 }
 
                 if (this.ExcXKernelOffset > 0)
                 {
-                    ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib_ExKernelXOffset.Set(Convert.ToInt32(this.ExcXKernelOffset));
+                    ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib_ExKernelXOffset.Set(this.ExcXKernelOffset);
                 }
 
                 if (this.ExcYKernelOffset > 0)
                 {
-                    ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib_ExKernelYOffset.Set(Convert.ToInt32(this.ExcYKernelOffset));
+                    ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib_ExKernelYOffset.Set(this.ExcYKernelOffset);
                 }
 
                 if (this.BFXKernelOffset > 0)
                 {
-                    ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib_BFKernelXOffset.Set(Convert.ToInt32(this.BFXKernelOffset));
+                    ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib_BFKernelXOffset.Set(this.BFXKernelOffset);
                 }
 
                 if (this.BFYKernelOffset > 0)
                 {
-                    ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib_BFKernelYOffset.Set(Convert.ToInt32(this.BFYKernelOffset));
+                    ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib_BFKernelYOffset.Set(this.BFYKernelOffset);
                 }
 
                 #endregion 40x EDF kernels and offsets
@@ -622,32 +622,32 @@ namespace XIFF
                         // Common writing
                         if (this.KernelWidth > 0)
                         {
-                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib20x_KernelWidth.Set(Convert.ToInt32(this.KernelWidth));
+                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib20x_KernelWidth.Set(this.KernelWidth);
                         }
 
                         if (this.KernelHeight > 0)
                         {
-                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib20x_KernelHeight.Set(Convert.ToInt32(this.KernelHeight));
+                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib20x_KernelHeight.Set(this.KernelHeight);
                         }
 
                         if (this.ExcXKernelOffset > 0)
                         {
-                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib20x_ExKernelXOffset.Set(Convert.ToInt32(this.ExcXKernelOffset));
+                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib20x_ExKernelXOffset.Set(this.ExcXKernelOffset);
                         }
 
                         if (this.ExcYKernelOffset > 0)
                         {
-                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib20x_ExKernelYOffset.Set(Convert.ToInt32(this.ExcYKernelOffset));
+                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib20x_ExKernelYOffset.Set(this.ExcYKernelOffset);
                         }
 
                         if (this.BFXKernelOffset > 0)
                         {
-                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib20x_BFKernelXOffset.Set(Convert.ToInt32(this.BFXKernelOffset));
+                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib20x_BFKernelXOffset.Set(this.BFXKernelOffset);
                         }
 
                         if (this.BFYKernelOffset > 0)
                         {
-                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib20x_BFKernelYOffset.Set(Convert.ToInt32(this.BFYKernelOffset));
+                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib20x_BFKernelYOffset.Set(this.BFYKernelOffset);
                         }
                         #endregion 20x EDF kernels and offsets
                         break;
@@ -909,32 +909,32 @@ namespace XIFF
                         // Common writing
                         if (this.KernelWidth > 0)
                         {
-                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib60x_KernelWidth.Set(Convert.ToInt32(this.KernelWidth));
+                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib60x_KernelWidth.Set(this.KernelWidth);
                         }
 
                         if (this.KernelHeight > 0)
                         {
-                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib60x_KernelHeight.Set(Convert.ToInt32(this.KernelHeight));
+                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib60x_KernelHeight.Set(this.KernelHeight);
                         }
 
                         if (this.ExcXKernelOffset > 0)
                         {
-                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib60x_ExKernelXOffset.Set(Convert.ToInt32(this.ExcXKernelOffset));
+                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib60x_ExKernelXOffset.Set(this.ExcXKernelOffset);
                         }
 
                         if (this.ExcYKernelOffset > 0)
                         {
-                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib60x_ExKernelYOffset.Set(Convert.ToInt32(this.ExcYKernelOffset));
+                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib60x_ExKernelYOffset.Set(this.ExcYKernelOffset);
                         }
 
                         if (this.BFXKernelOffset > 0)
                         {
-                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib60x_BFKernelXOffset.Set(Convert.ToInt32(this.BFXKernelOffset));
+                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib60x_BFKernelXOffset.Set(this.BFXKernelOffset);
                         }
 
                         if (this.BFYKernelOffset > 0)
                         {
-                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib60x_BFKernelYOffset.Set(Convert.ToInt32(this.BFYKernelOffset));
+                            ConfigDBMC.IConfigDB.InspireDB.ASSIST.EDFCalib60x_BFKernelYOffset.Set(this.BFYKernelOffset);
                         }
 
                         #endregion 60x EDF kernels and offsets

@@ -33,8 +33,7 @@ public partial class CRODFile : CImageStreamTIFF
 			{
 				// Only the exact lowercase text "true" enables a channel. "True", "1" or null all
 				// count as off.
-				tmpBoolList[j] = (tmpItem.ChEnabledFlags[j] == "true") ?
-					true : false;
+				tmpBoolList[j] = tmpItem.ChEnabledFlags[j] == "true";
 
 				string tmpStr = tmpItem.ChValues[j];
 				// An empty value leaves this channel's limit as it was in the previous item of the
@@ -151,8 +150,7 @@ public partial class CRODFile : CImageStreamTIFF
 		{
 			for (j = 0; j < ArrayLength; j++)
 			{
-				tmpBoolList[j] = (tmpItem.ChEnabledFlags[j] == "true") ?
-					true : false;
+				tmpBoolList[j] = tmpItem.ChEnabledFlags[j] == "true";
 
 				string tmpStr = tmpItem.ChValues[j];
 				if (tmpStr != "")
@@ -566,7 +564,7 @@ public partial class CRODFile : CImageStreamTIFF
 				{
 					// Only the exact text "1" turns a channel on. Anything else, including "true"
 					// or an empty entry, turns it off.
-					bool tmpBoolValue = ((tmpStrArray[i] == "1") ? true : false);
+					bool tmpBoolValue = tmpStrArray[i] == "1";
 					// bool.ToString gives "True" or "False". Lowercasing makes it match the "true"
 					// and "false" literals that the rest of this file compares against.
 					tmpItem.ChEnabledFlags[i] = tmpBoolValue.ToString().ToLower();

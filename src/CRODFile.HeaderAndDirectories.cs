@@ -110,7 +110,7 @@ namespace XIFF
 		public void GetInspireFeatureAndStatisticsInfo(byte[] inspireData, ref byte[] InspireBinaryFeatureInfo, ref string InspirePopulationStatisticsInfo)
 		{
 			int sizeOfInt = 4;
-			float i = (float)0.0;
+			float i;
 			byte[] chData = new byte[sizeOfInt];
 
 			for(int j = 0; j<sizeOfInt; j ++)
@@ -179,7 +179,6 @@ namespace XIFF
 			else
 			{
 				myIsNewVersion = false;		// Couldn't parse the version string, so it's an old format
-				return;
 			}
 		}
 
@@ -377,9 +376,7 @@ namespace XIFF
 		/// </summary>
 		public bool MoveToNextImageIFD(ref ImageFileDirectory myIFD)
 		{
-			bool rc;
-
-			while(rc = MoveNext())
+			while(MoveNext())
 			{
 				ushort Type;
 				if(!GetIFDAndType(out myIFD,out Type)) 
@@ -563,7 +560,7 @@ namespace XIFF
 				(ushort) DirectoryTags.IFD_TYPE_UNSIGNEDSHORT, (ushort)TIFFCompressionFlags.COMPRESSION_NONE);
 
 			ifd.AddUnsignedLongEntry((ushort) DirectoryTags.TIFFTAG_STRIPOFFSETS,
-				(ushort) DirectoryTags.IFD_TYPE_UNSIGNEDLONG, (ushort) 8);
+				(ushort) DirectoryTags.IFD_TYPE_UNSIGNEDLONG, 8);
 
 		}
 
@@ -834,7 +831,6 @@ namespace XIFF
 			
 			if(rawData != null)
 			{
-                rawData = ifd.GetEntryData((ushort)DirectoryTags.IDEAS_FLOWSPEED);
                 FlowSpeed = BitConverter.ToDouble(rawData, 0);
 			}
 
@@ -1146,7 +1142,7 @@ namespace XIFF
 			{
 				try
 				{
-					byte[] dataBuffer = new byte[4];
+					byte[] dataBuffer;
 
 					// The +8 skips the tag, type and count fields of the 12-byte TIFF directory
 					// entry, so the write lands on the value field. Only 2 bytes are written for
@@ -1188,7 +1184,7 @@ namespace XIFF
 			{
 				try
 				{
-					byte[] dataBuffer = new byte[8];
+					byte[] dataBuffer;
 
 					// Unlike the count update, no +8 is added here. The stored location must
 					// therefore point directly at the 8-byte double.

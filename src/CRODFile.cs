@@ -583,9 +583,7 @@ namespace XIFF
 			else
 			{
 				this.InspireCrossTalkMatrix = new double[this.ArrayLength*this.ArrayLength];
-				// This preallocated array is replaced by the Get result on the next line.
-				double[] arr = new double[MAX_NUM_CHANNELS*MAX_NUM_CHANNELS];
-				arr = ConfigDBMC.IConfigDB.AssayDB.Imaging.InspireCrossTalkMatrix.Get();
+				double[] arr = ConfigDBMC.IConfigDB.AssayDB.Imaging.InspireCrossTalkMatrix.Get();
 				for(int i=0;i<this.ArrayLength;i++)
 					for(int j=0;j<this.ArrayLength;j++)
 					this.InspireCrossTalkMatrix[i*this.ArrayLength+j] = arr[i*MAX_NUM_CHANNELS+j];
