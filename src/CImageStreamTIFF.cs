@@ -1394,9 +1394,9 @@ namespace XIFF
 
         public void buildIFDList()
         {
-            bool validWrite = false;
+            bool validReading = false;
 
-            while (validWrite == false)
+            while (validReading == false)
             {
                 try
                 {
@@ -1440,7 +1440,7 @@ namespace XIFF
                             IFDOffset += 4294967296L;
                         }
                     }
-                    validWrite = true;
+                    validReading = true;
                 }
                 catch
                 {
@@ -1473,7 +1473,7 @@ namespace XIFF
         }
         #endregion
 
-        #region IFD/Image Read Methods ( GetRawIFDList(), GetIFD(), ReadISMaskIFD(), ReadISImageIFD(), GetImageBytes(), GetChannelBytes() )
+        #region IFD/Image Read Methods ( GetIFDList(), GetIFD(), ReadISMaskIFD(), ReadISImageIFD(), GetImageBytes(), GetChannelBytes() )
         
         public ArrayList GetIFDList()
         {
@@ -1763,23 +1763,23 @@ namespace XIFF
                 //get image
                 if (imageType == IMAGE_IFD)
                 {
-                    bool vaildCompressionType = false;
+                    bool validCompressionType = false;
                     byte[] compressionDirEntry = currentIFD.GetDirEntry(TIFF_COMPRESSION);
                     if (compressionDirEntry != null)
                     {
                         compressionType = BitConverter.ToUInt16(compressionDirEntry, 8);
                         if (compressionType == COMPRESSION_TYPE_NONE || compressionType == COMPRESSION_TYPE_XGS)
                         {
-                            vaildCompressionType = true;
+                            validCompressionType = true;
                         }
                     }
                     else
                     {
                         compressionType = COMPRESSION_TYPE_NONE;
-                        vaildCompressionType = true;
+                        validCompressionType = true;
                     }
 
-                    if (vaildCompressionType)
+                    if (validCompressionType)
                     {
                         if (compressionType == COMPRESSION_TYPE_XGS)
                         {
@@ -1799,23 +1799,23 @@ namespace XIFF
                 //get mask
                 else
                 {
-                    bool vaildCompressionType = false;
+                    bool validCompressionType = false;
                     byte[] compressionDirEntry = currentIFD.GetDirEntry(TIFF_COMPRESSION);
                     if (compressionDirEntry != null)
                     {
                         compressionType = BitConverter.ToUInt16(compressionDirEntry, 8);
                         if (compressionType == TIFF_COMPRESSION_NONE || compressionType == COMPRESSION_TYPE_RLE)
                         {
-                            vaildCompressionType = true;
+                            validCompressionType = true;
                         }
                     }
                     else
                     {
                         compressionType = TIFF_COMPRESSION_NONE;
-                        vaildCompressionType = true;
+                        validCompressionType = true;
                     }
 
-                    if (vaildCompressionType)
+                    if (validCompressionType)
                     {
                         if (compressionType == COMPRESSION_TYPE_RLE)
                         {
@@ -1894,23 +1894,23 @@ namespace XIFF
             //get image
             if (imageType == IMAGE_IFD)
             {
-                bool vaildCompressionType = false;
+                bool validCompressionType = false;
                 byte[] compressionDirEntry = currentIFD.GetDirEntry(TIFF_COMPRESSION);
                 if (compressionDirEntry != null)
                 {
                     compressionType = BitConverter.ToUInt16(compressionDirEntry, 8);
                     if (compressionType == COMPRESSION_TYPE_NONE || compressionType == COMPRESSION_TYPE_XGS)
                     {
-                        vaildCompressionType = true;
+                        validCompressionType = true;
                     }
                 }
                 else
                 {
                     compressionType = COMPRESSION_TYPE_NONE;
-                    vaildCompressionType = true;
+                    validCompressionType = true;
                 }
 
-                if (vaildCompressionType)
+                if (validCompressionType)
                 {
                     if (compressionType == COMPRESSION_TYPE_XGS)
                     {
@@ -1930,23 +1930,23 @@ namespace XIFF
             //get mask
             else
             {
-                bool vaildCompressionType = false;
+                bool validCompressionType = false;
                 byte[] compressionDirEntry = currentIFD.GetDirEntry(TIFF_COMPRESSION);
                 if (compressionDirEntry != null)
                 {
                     compressionType = BitConverter.ToUInt16(compressionDirEntry, 8);
                     if (compressionType == TIFF_COMPRESSION_NONE || compressionType == COMPRESSION_TYPE_RLE)
                     {
-                        vaildCompressionType = true;
+                        validCompressionType = true;
                     }
                 }
                 else
                 {
                     compressionType = TIFF_COMPRESSION_NONE;
-                    vaildCompressionType = true;
+                    validCompressionType = true;
                 }
 
-                if (vaildCompressionType)
+                if (validCompressionType)
                 {
                     if (compressionType == COMPRESSION_TYPE_RLE)
                     {
@@ -2088,7 +2088,7 @@ namespace XIFF
 
         #endregion
 
-        #region Append IFD Methods ( UpdateLastIFD(), AddIFD(), AddNewIDD() )
+        #region Append IFD Methods ( UpdateLastIFD(), AddIFD(), AddNewIIFD() )
         public void UpdateLastIFD(ImageFileDirectory newIFD, long IFDoffset)
         {
             myLastLinkLocation = newIFD.write(myFileStream, IFDoffset, 0);
@@ -2159,7 +2159,7 @@ namespace XIFF
 
         public long AddNewIIFD(ImageFileDirectory newIFD)
         {
-            long newiIFDoffset = 0;
+            long newIIFDOffset = 0;
             bool validWriting = false;
             bool reopened = false;
 
@@ -2167,9 +2167,9 @@ namespace XIFF
             {
                 try
                 {
-                    newiIFDoffset = myFileStream.Seek(0, SeekOrigin.End);
+                    newIIFDOffset = myFileStream.Seek(0, SeekOrigin.End);
 
-                    newIFD.write(myFileStream, newiIFDoffset, (long)myIFDList[1]);
+                    newIFD.write(myFileStream, newIIFDOffset, (long)myIFDList[1]);
 
                     validWriting = true;
                 }
@@ -2180,7 +2180,7 @@ namespace XIFF
                     reopened = true;
                 }
             }
-            return newiIFDoffset;
+            return newIIFDOffset;
         }
         #endregion
     }

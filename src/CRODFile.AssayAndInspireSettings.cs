@@ -205,10 +205,10 @@ namespace XIFF
 
 
 			//Determine if Camera Gain mode is On/Off
-			double cadb = ConfigDBMC.IConfigDB.InspireDB.Camera.CameraGain.Get();
+			double cameraGainDb = ConfigDBMC.IConfigDB.InspireDB.Camera.CameraGain.Get();
 			// The stored value is collapsed to a flag. SetInfoToInspireDB writes back 10 or 1, so
 			// any gain above 1, such as 5, comes back as 10.
-			if (cadb > 1)
+			if (cameraGainDb > 1)
 			{
 				CameraGain = "true";
 			}
@@ -419,13 +419,13 @@ namespace XIFF
 	        ConfigDBMC.IConfigDB.InspireDB.Imaging.ObjectMaskCoeffParam.Set(MaskCoeff);
 
 			//Store Camera Gain db
-			double cadb = 1;
+			double cameraGainDb = 1;
 			// Gain is stored as 10 when the flag string is exactly "true" and as 1 otherwise.
 			if (CameraGain == "true")
 			{
-				cadb = 10;
+				cameraGainDb = 10;
 			}
-			ConfigDBMC.IConfigDB.InspireDB.Camera.CameraGain.Set(cadb);
+			ConfigDBMC.IConfigDB.InspireDB.Camera.CameraGain.Set(cameraGainDb);
 
 			// Determine Scatter Channel from (0,1,2,3,4, 5(785), 6, 7, 8, 9, 10, 11(785) and so on correspond to (1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12) 
 			// depending on how many channels are measured

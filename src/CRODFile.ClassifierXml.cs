@@ -23,7 +23,7 @@ namespace XIFF
         {
             CClassifierBindableList classifier = new CClassifierBindableList();
             int channel = 0;
-            Boolean firstTime;
+            Boolean alreadyListed;
             string nodeName = "";
             string enableFlag = "false";
             Boolean done = false;
@@ -83,10 +83,9 @@ namespace XIFF
                         case "MaxIntensityRatio24Enabled":
                         case "MinIntensityRatio23Enabled":
                         case "MaxIntensityRatio23Enabled":
-                            // Despite its name, firstTime is true when an item with this name
-                            // already exists in the list; in that case the item is updated in
-                            // place and not added again.
-                            firstTime = false;
+                            // When an item with this name already exists in the list, it is
+                            // updated in place and not added again.
+                            alreadyListed = false;
                             CClassifierItem classifierItem = new CClassifierItem();
 
                             // Linear search by name keeps at most one item per "...Enabled"
@@ -96,7 +95,7 @@ namespace XIFF
                                 if (classifier[i].Name == nodeName)
                                 {
                                     classifierItem = classifier[i];
-                                    firstTime = true;
+                                    alreadyListed = true;
                                     break;
                                 }
                             }
@@ -149,7 +148,7 @@ namespace XIFF
 
                             // A new item is added only after its flag is set, so a name appears in
                             // the list once even if it occurs for six channels.
-                            if (!firstTime)
+                            if (!alreadyListed)
                                 classifier.Add(classifierItem);
                             break;
                         case "MaxMaxGradientIntensity":

@@ -129,12 +129,12 @@ namespace XIFF
 				chData[j] = inspireData[sizeOfInt + j];
 			}
 			i = BitConverter.ToSingle(chData, 0);
-			int noOfObjct = Convert.ToInt32(i);
+			int noOfObjects = Convert.ToInt32(i);
 			
 			// The product is done in long so that large counts cannot overflow int before the size
 			// is checked against the buffer length.
-			long binaryDataSize = ((long)noOfFeatures * noOfObjct + 2) * sizeOfInt; // +2 is for Feature count, Object count (1st 2 x int) 
-			if(noOfFeatures < 0 || noOfObjct < 0 || binaryDataSize > inspireData.Length)
+			long binaryDataSize = ((long)noOfFeatures * noOfObjects + 2) * sizeOfInt; // +2 is for Feature count, Object count (1st 2 x int) 
+			if(noOfFeatures < 0 || noOfObjects < 0 || binaryDataSize > inspireData.Length)
 			{
 				throw new InvalidDataException("Feature and object counts exceed the available feature data.");
 			}
@@ -146,11 +146,11 @@ namespace XIFF
 			Array.Copy(inspireData, InspireBinaryFeatureInfo, inspireBinaryDataSize);
 
 			int strSize = inspireData.Length - inspireBinaryDataSize;
-			byte[] refrainStr = new byte[strSize];
-			Array.Copy(inspireData,inspireBinaryDataSize,refrainStr,0,strSize);
+			byte[] statisticsBytes = new byte[strSize];
+			Array.Copy(inspireData,inspireBinaryDataSize,statisticsBytes,0,strSize);
 
 
-			InspirePopulationStatisticsInfo = ConvertByteArrayToString(refrainStr);
+			InspirePopulationStatisticsInfo = ConvertByteArrayToString(statisticsBytes);
 
 		}
 
@@ -458,7 +458,7 @@ namespace XIFF
 			ifd.AddStringEntry((ushort) DirectoryTags.INSPIRE_VERSION,
 				(ushort) DirectoryTags.IFD_TYPE_ASCII ,InspireVersion);
 
-			ifd.AddUnsignedShortEntry((ushort) DirectoryTags.RELATIVETIME_ANALOGPOINTS, 
+			ifd.AddUnsignedShortEntry((ushort) DirectoryTags.IDEAS_CHANNEL_WIDTH, 
 				(ushort) DirectoryTags.IFD_TYPE_UNSIGNEDSHORT, ChannelWidth);
 
 			ifd.AddDoubleEntry((ushort) DirectoryTags.IDEAS_HORIZONTAL_OFFSET,
@@ -534,7 +534,7 @@ namespace XIFF
 					}
 				}
 			}
-			ifd.AddStringEntry((ushort) DirectoryTags.IDEAS_CLASSIFIER_FILES, 
+			ifd.AddStringEntry((ushort) DirectoryTags.IDEAS_MERGED_RIF_FILES, 
 				(ushort) DirectoryTags.IFD_TYPE_ASCII,sMergedRIFFiles);
 
 			// image width and height data
@@ -771,7 +771,7 @@ namespace XIFF
 			// Each OverflowException moves the offset forward by 2^32 from the stored value and
 			// retries, up to about 100 steps. The 32-bit stored offset cannot express positions
 			// past 4 GB.
-			long intialOffset = FeatureOffset;		// April 4: DCPlus counter
+			long initialOffset = FeatureOffset;		// April 4: DCPlus counter
 			int i = 0;					// April 4: DCPlus counter
 			bool tryReadFeature = true;
 			while(tryReadFeature)
@@ -813,7 +813,7 @@ namespace XIFF
 				catch(OverflowException )
 				{
 					i++;
-					FeatureOffset = intialOffset + i * (long) Math.Pow(2.0,32.0);
+					FeatureOffset = initialOffset + i * (long) Math.Pow(2.0,32.0);
 					if(i > 100)
 						tryReadFeature = false;
 				}
@@ -863,7 +863,7 @@ namespace XIFF
             }
 
 			//Offset into the dir that has a byte[] (single or array) with the size of the channel width
-			byte[] ChannelWidthData = ifd.GetDirEntry((ushort) DirectoryTags.RELATIVETIME_ANALOGPOINTS);
+			byte[] ChannelWidthData = ifd.GetDirEntry((ushort) DirectoryTags.IDEAS_CHANNEL_WIDTH);
 			if(ChannelWidthData != null)
 			{
 				ChannelWidth = System.BitConverter.ToUInt16(ChannelWidthData,8);
@@ -909,7 +909,7 @@ namespace XIFF
 			}
 
 			// Gather all RIF File names
-			string mergedRIFFiles = ConvertByteArrayToString(ifd.GetEntryData((ushort) DirectoryTags.IDEAS_CLASSIFIER_FILES));
+			string mergedRIFFiles = ConvertByteArrayToString(ifd.GetEntryData((ushort) DirectoryTags.IDEAS_MERGED_RIF_FILES));
 			if(mergedRIFFiles != "")
 			{
 				MergedRIFFiles = mergedRIFFiles.Split(new char[]{'|'});
@@ -1013,7 +1013,7 @@ namespace XIFF
 					{
                         //NofBitsPerPixel always present (no need to check if null). If 16 then use 10 bit for processing
                         //The 16 bits came from 6 bit Spot Analyze.
-						TempData = ifd.GetDirEntry((ushort) DirectoryTags.RELATIVE_TIME_16BIT_ANALOG_POINTS  );
+						TempData = ifd.GetDirEntry((ushort) DirectoryTags.IDEAS_BITS_PER_PIXEL  );
 						if(TempData == null)
 						{
 							NofBitsPerPixel = 10;
@@ -1032,8 +1032,8 @@ namespace XIFF
 
 						ParseCollectionInformation();
 
-						retDoubleData(ifd.GetEntryData((ushort) DirectoryTags.INSPIRE_SPTAIL_CORRECT_RING_PARAM_X), ref SpatialXAlignOffsets);
-						retDoubleData(ifd.GetEntryData((ushort) DirectoryTags.INSPIRE_SPTAIL_CORRECT_RING_PARAM_Y), ref SpatialYAlignOffsets);
+						retDoubleData(ifd.GetEntryData((ushort) DirectoryTags.INSPIRE_SPATIAL_CORRECT_RING_PARAM_X), ref SpatialXAlignOffsets);
+						retDoubleData(ifd.GetEntryData((ushort) DirectoryTags.INSPIRE_SPATIAL_CORRECT_RING_PARAM_Y), ref SpatialYAlignOffsets);
 
 						TempData = ifd.GetDirEntry((ushort) DirectoryTags.INSPIRE_DC_OFFSET);
 						if(TempData != null)
@@ -1070,21 +1070,21 @@ namespace XIFF
 						{
 							KernelWidth = System.BitConverter.ToInt16(ifd.GetDirEntry((ushort) DirectoryTags.INSPIRE_KERNEL_WIDTH),8);
 							KernelHeight = System.BitConverter.ToInt16(ifd.GetDirEntry((ushort) DirectoryTags.INSPIRE_KERNEL_HEIGHT),8);
-							ExcXKernelOffset = BitConverter.ToInt16(ifd.GetDirEntry((ushort) DirectoryTags.INSPIRE_EXCITTATION_KERNEL_OFFSETX),8);
-							ExcYKernelOffset = BitConverter.ToInt16(ifd.GetDirEntry((ushort) DirectoryTags.INSPIRE_EXCITTATION_KERNEL_OFFSETY),8);
-							BFXKernelOffset = BitConverter.ToInt16(ifd.GetDirEntry((ushort) DirectoryTags.INSPIRE_BLADEFOCUS_KERNEL_OFFSETX),8);
-							BFYKernelOffset = BitConverter.ToInt16(ifd.GetDirEntry((ushort) DirectoryTags.INSPIRE_BLADEFOCUS_KERNEL_OFFSETY),8);
+							ExcXKernelOffset = BitConverter.ToInt16(ifd.GetDirEntry((ushort) DirectoryTags.INSPIRE_EXCITATION_KERNEL_OFFSETX),8);
+							ExcYKernelOffset = BitConverter.ToInt16(ifd.GetDirEntry((ushort) DirectoryTags.INSPIRE_EXCITATION_KERNEL_OFFSETY),8);
+							BFXKernelOffset = BitConverter.ToInt16(ifd.GetDirEntry((ushort) DirectoryTags.INSPIRE_BRIGHTFIELD_KERNEL_OFFSETX),8);
+							BFYKernelOffset = BitConverter.ToInt16(ifd.GetDirEntry((ushort) DirectoryTags.INSPIRE_BRIGHTFIELD_KERNEL_OFFSETY),8);
 							retDoubleData(ifd.GetEntryData((ushort) DirectoryTags.INSPIRE_EXCITATION_KERNEL_DATACHANNEL1), ref ExcCh1Kernel );
 							retDoubleData(ifd.GetEntryData((ushort) DirectoryTags.INSPIRE_EXCITATION_KERNEL_DATACHANNEL2), ref ExcCh2Kernel );
 							retDoubleData(ifd.GetEntryData((ushort) DirectoryTags.INSPIRE_EXCITATION_KERNEL_DATACHANNEL3), ref ExcCh3Kernel );
 							retDoubleData(ifd.GetEntryData((ushort) DirectoryTags.INSPIRE_EXCITATION_KERNEL_DATACHANNEL4), ref ExcCh4Kernel );
 							retDoubleData(ifd.GetEntryData((ushort) DirectoryTags.INSPIRE_EXCITATION_KERNEL_DATACHANNEL5), ref ExcCh5Kernel );
 							retDoubleData(ifd.GetEntryData((ushort) DirectoryTags.INSPIRE_EXCITATION_KERNEL_DATACHANNEL6), ref ExcCh6Kernel );
-							retDoubleData(ifd.GetEntryData((ushort) DirectoryTags.INSPIRE_BLADEFOCUS_KERNEL_DATACHANNEL2), ref BFCh2Kernel );
-							retDoubleData(ifd.GetEntryData((ushort) DirectoryTags.INSPIRE_BLADEFOCUS_KERNEL_DATACHANNEL3), ref BFCh3Kernel );
-							retDoubleData(ifd.GetEntryData((ushort) DirectoryTags.INSPIRE_BLADEFOCUS_KERNEL_DATACHANNEL4), ref BFCh4Kernel );
-							retDoubleData(ifd.GetEntryData((ushort) DirectoryTags.INSPIRE_BLADEFOCUS_KERNEL_DATACHANNEL5), ref BFCh5Kernel );
-							retDoubleData(ifd.GetEntryData((ushort) DirectoryTags.INSPIRE_BLADEFOCUS_KERNEL_DATACHANNEL6), ref BFCh6Kernel );
+							retDoubleData(ifd.GetEntryData((ushort) DirectoryTags.INSPIRE_BRIGHTFIELD_KERNEL_DATACHANNEL2), ref BFCh2Kernel );
+							retDoubleData(ifd.GetEntryData((ushort) DirectoryTags.INSPIRE_BRIGHTFIELD_KERNEL_DATACHANNEL3), ref BFCh3Kernel );
+							retDoubleData(ifd.GetEntryData((ushort) DirectoryTags.INSPIRE_BRIGHTFIELD_KERNEL_DATACHANNEL4), ref BFCh4Kernel );
+							retDoubleData(ifd.GetEntryData((ushort) DirectoryTags.INSPIRE_BRIGHTFIELD_KERNEL_DATACHANNEL5), ref BFCh5Kernel );
+							retDoubleData(ifd.GetEntryData((ushort) DirectoryTags.INSPIRE_BRIGHTFIELD_KERNEL_DATACHANNEL6), ref BFCh6Kernel );
 							// Any missing kernel tag throws inside this block and leaves the
 							// remaining kernels and EDFFlag untouched.
 							if(KernelWidth > 0 && KernelHeight > 0 && CollectionMode == 2)

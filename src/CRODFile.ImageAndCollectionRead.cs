@@ -352,9 +352,9 @@ namespace XIFF
                             // returns to the element so that ReadString reads its text and not the
                             // attribute.
                             reader.MoveToFirstAttribute();
-                            int LaserMode = XmlConvert.ToInt32(reader.Value);
+                            int SensitivityMode = XmlConvert.ToInt32(reader.Value);
                             reader.MoveToElement();
-                            this.CameraSensitivity[LaserMode] = XmlConvert.ToInt32(reader.ReadString());
+                            this.CameraSensitivity[SensitivityMode] = XmlConvert.ToInt32(reader.ReadString());
                             break;
 
                         case "CameraBinning":

@@ -29,9 +29,9 @@ namespace XIFF.Tests
             ifd.AddStringEntry((ushort)DirectoryTags.IDEAS_USERID, CImageStreamTIFF.TIFF_ASCII, "old user");
             ifd.AddUnsignedLongEntry((ushort)DirectoryTags.IDEAS_OBJECT_COUNT, CImageStreamTIFF.TIFF_LONG, 5);
             ifd.AddUnsignedShortEntry((ushort)DirectoryTags.IDEAS_CHANNELS, CImageStreamTIFF.TIFF_SHORT, 6);
-            ifd.AddUnsignedShortEntry((ushort)DirectoryTags.RELATIVETIME_ANALOGPOINTS, CImageStreamTIFF.TIFF_SHORT, Host.ChannelWidth);
-            ifd.AddDoubleArrayEntry((ushort)DirectoryTags.INSPIRE_SPTAIL_CORRECT_RING_PARAM_X, CImageStreamTIFF.TIFF_DOUBLE, XOffsets);
-            ifd.AddDoubleArrayEntry((ushort)DirectoryTags.INSPIRE_SPTAIL_CORRECT_RING_PARAM_Y, CImageStreamTIFF.TIFF_DOUBLE, YOffsets);
+            ifd.AddUnsignedShortEntry((ushort)DirectoryTags.IDEAS_CHANNEL_WIDTH, CImageStreamTIFF.TIFF_SHORT, Host.ChannelWidth);
+            ifd.AddDoubleArrayEntry((ushort)DirectoryTags.INSPIRE_SPATIAL_CORRECT_RING_PARAM_X, CImageStreamTIFF.TIFF_DOUBLE, XOffsets);
+            ifd.AddDoubleArrayEntry((ushort)DirectoryTags.INSPIRE_SPATIAL_CORRECT_RING_PARAM_Y, CImageStreamTIFF.TIFF_DOUBLE, YOffsets);
             ifd.AddStringEntry((ushort)DirectoryTags.INSPIRE_COLLECTIONINFO, CImageStreamTIFF.TIFF_ASCII, Collection);
             ifd.AddStringEntry((ushort)DirectoryTags.INSPIRE_DBINFO, CImageStreamTIFF.TIFF_ASCII, "<Instrument>old</Instrument>");
             if (editAllow != null)
