@@ -170,8 +170,8 @@ namespace XIFF
         public const ushort TIFF_COMPRESSION_JALRELIN = 33001; // Jalrelin Custom Compression type
 
         // Photometric Types
-        public const ushort TIFF_PHOTO_W_IS_0 = 0; // Must use the color-o-meter for everything
-        public const ushort TIFF_PHOTO_B_IS_0	= 1; // Unshadeable Color-O-Meter for all stored data
+        public const ushort TIFF_PHOTO_W_IS_0 = 0; // White is zero
+        public const ushort TIFF_PHOTO_B_IS_0	= 1; // Black is zero
         public const ushort TIFF_PHOTO_TRANSPARENCY_MASK = 4;  // A given image has a transparency mask pair
 
         // Resolution Unit Type

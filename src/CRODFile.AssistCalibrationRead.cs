@@ -5,7 +5,7 @@ namespace XIFF
 {
     public partial class CRODFile : CImageStreamTIFF
     {
-        #region "Grid Information Function"
+        #region "Assist Calibration Read"
 		/// <summary>
 		/// Loads the stored calibration for this file's system generation, magnification, camera
 		/// type and sensitivity into the reader's fields. Each correction stage reads its tables

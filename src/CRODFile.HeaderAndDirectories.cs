@@ -771,8 +771,8 @@ namespace XIFF
 			// Each OverflowException moves the offset forward by 2^32 from the stored value and
 			// retries, up to about 100 steps. The 32-bit stored offset cannot express positions
 			// past 4 GB.
-			long initialOffset = FeatureOffset;		// April 4: DCPlus counter
-			int i = 0;					// April 4: DCPlus counter
+			long initialOffset = FeatureOffset;
+			int i = 0;
 			bool tryReadFeature = true;
 			while(tryReadFeature)
 			{

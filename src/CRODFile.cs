@@ -272,7 +272,7 @@ namespace XIFF
 
 
 
-		// Fields Needed For 000010509 Metadata Export
+		// Fields Needed For Metadata Export
 		public string Dataset_description = "";
 		public string Experiment_description = "";
 		public string[] Experiment_type = { "FP", "FRET", "TimeLapse", "FourDPlus", "Screen", "Immunocytochemistry", "Immunofluorescence", "FISH", "Other" };

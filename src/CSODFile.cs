@@ -349,7 +349,7 @@ namespace XIFF
 
                     retDoubleData(ifd.GetEntryData((ushort)TIFFTags.SatPrcArray), ref this.SaturationPercents);
 
-                    //F3523 - Add additional seggen information to align data from Raw/ProcImage and produce accurate Max/Min Channel Intensity on the ROI
+                    //Add additional seggen information to align data from Raw/ProcImage and produce accurate Max/Min Channel Intensity on the ROI
                     if(ifd.GetEntryData((ushort)TIFFTags.RawCentroidX) != null)
                     {
                         this.RawCentroidX = BitConverter.ToDouble(ifd.GetEntryData((ushort)TIFFTags.RawCentroidX), 0);

@@ -14,8 +14,8 @@ namespace XIFF
         /// <param name="fileName">作成するファイルのパス。</param>
         /// <param name="openMode">作成モード。</param>
         /// <param name="ifd">ストリームファイルに書き出すIFD。nullの時は書き出さず作成する。</param>
-        /// <param name="isHeaderOnly">True: ヘッダだけ変更する。False: ヘッダ+データを変更する。[互換性維持]</param>
-        //[互換性維持対応３]ピクセルデータが不要なIFDから使う時に指定するフラグを追加
+        /// <param name="isHeaderOnly">True: ヘッダだけ変更する。False: ヘッダ+データを変更する。</param>
+        //ピクセルデータが不要なIFDから使う時に指定するフラグを追加
         public CTIFFile(string fileName, FileMode openMode, ImageFileDirectory ifd, bool isHeaderOnly)
             : base(fileName, openMode, isHeaderOnly)
         {
