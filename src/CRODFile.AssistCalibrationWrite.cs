@@ -989,7 +989,7 @@ namespace XIFF
 
                     switch (this.CameraSensitivity[s])
                     {
-                        case 0:
+                        case (int)ASSIST.CameraSensitivity.SENSITIVITY_LOW:
                             // Dark-current fields split three ways: Gen2 with IsNewCamera == 2,
                             // other Gen2, and non-Gen2. The same split repeats for each
                             // sensitivity.
@@ -1007,7 +1007,7 @@ namespace XIFF
                                 ConfigDBMC.IConfigDB.InspireDB.ASSIST.DarkCurrent0.Set(tempDC);
                             }
                             break;
-                        case 1:
+                        case (int)ASSIST.CameraSensitivity.SENSITIVITY_MEDIUM:
                             if (this.IsGen2System && this.IsNewCamera == 2)
                             {
                                 // New GEN2 CCD2
@@ -1022,7 +1022,7 @@ namespace XIFF
                                 ConfigDBMC.IConfigDB.InspireDB.ASSIST.DarkCurrent1.Set(tempDC);
                             }
                             break;
-                        case 2:
+                        case (int)ASSIST.CameraSensitivity.SENSITIVITY_HIGH:
                             if (this.IsGen2System && this.IsNewCamera == 2)
                             {
                                 // New GEN2 CCD2
@@ -1037,7 +1037,7 @@ namespace XIFF
                                 ConfigDBMC.IConfigDB.InspireDB.ASSIST.DarkCurrent2.Set(tempDC);
                             }
                             break;
-                        case 3:
+                        case (int)ASSIST.CameraSensitivity.SENSITIVITY_ULTRA:
                             if (this.IsGen2System && this.IsNewCamera == 2)
                             {
                                 // New GEN2 CCD2
