@@ -110,14 +110,13 @@ namespace XIFF
 		public void GetInspireFeatureAndStatisticsInfo(byte[] inspireData, ref byte[] InspireBinaryFeatureInfo, ref string InspirePopulationStatisticsInfo)
 		{
 			int sizeOfInt = 4;
-			float i;
 			byte[] chData = new byte[sizeOfInt];
 
 			for(int j = 0; j<sizeOfInt; j ++)
 			{
 				chData[j] = inspireData[j];
 			}
-			i = BitConverter.ToSingle(chData, 0);
+			float i = BitConverter.ToSingle(chData, 0);
 			
 			// The counts are stored as floats, so Convert.ToInt32 rounds them to the nearest whole
 			// number.
@@ -1142,13 +1141,11 @@ namespace XIFF
 			{
 				try
 				{
-					byte[] dataBuffer;
-
 					// The +8 skips the tag, type and count fields of the 12-byte TIFF directory
 					// entry, so the write lands on the value field. Only 2 bytes are written for
 					// the channel width and 4 for the object count.
 					myFileStream.Seek(myFileLocationChannelWidth + 8,SeekOrigin.Begin);
-					dataBuffer = BitConverter.GetBytes(nChannelWidth);
+					byte[] dataBuffer = BitConverter.GetBytes(nChannelWidth);
 					myFileStream.Write(dataBuffer,0,2);
 
 					myFileStream.Seek(myFileLocationObjectCount + 8,SeekOrigin.Begin);
@@ -1184,12 +1181,10 @@ namespace XIFF
 			{
 				try
 				{
-					byte[] dataBuffer;
-
 					// Unlike the count update, no +8 is added here. The stored location must
 					// therefore point directly at the 8-byte double.
 					myFileStream.Seek(myFileLocationSampleVolume ,SeekOrigin.Begin);
-					dataBuffer = BitConverter.GetBytes(sampleVolume);
+					byte[] dataBuffer = BitConverter.GetBytes(sampleVolume);
 					myFileStream.Write(dataBuffer,0,8);
 
 					bDone = true;
